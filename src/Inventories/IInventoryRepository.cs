@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Volo.Abp.Domain.Repositories;
+
+namespace Jalrinix.SparePartManagement.Inventories;
+
+/// <summary>
+/// 库存操作记录仓储接口
+/// </summary>
+public interface IInventoryRepository : IRepository<Inventory, Guid>
+{
+    /// <summary>
+    /// 获取库存操作记录列表
+    /// </summary>
+    Task<List<Inventory>> GetListAsync(
+        string filterText = null,
+        Guid? productId = null,
+        InventoryOperate? operateType = null,
+        decimal? numMin = null,
+        decimal? numMax = null,
+        string batch = null,
+        bool? isAccounOf = null,
+        string operatorName = null,
+        Guid? operatorId = null,
+        DateTime? operationTimeMin = null,
+        DateTime? operationTimeMax = null,
+        string sorting = null,
+        int maxResultCount = int.MaxValue,
+        int skipCount = 0,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// 获取库存操作记录数
+    /// </summary>
+    Task<long> GetCountAsync(
+        string filterText = null,
+        Guid? productId = null,
+        InventoryOperate? operateType = null,
+        decimal? numMin = null,
+        decimal? numMax = null,
+        string batch = null,
+        bool? isAccounOf = null,
+        string operatorName = null,
+        Guid? operatorId = null,
+        DateTime? operationTimeMin = null,
+        DateTime? operationTimeMax = null,
+        CancellationToken cancellationToken = default);
+}

@@ -1,6 +1,5 @@
 using Jalrinix.Abp.Trees;
 using Jalrinix.AbpFlowable;
-using Jalrinix.AbpFlowable.Runtimes.Entities;
 using Jalrinix.AuditLogging;
 using Jalrinix.OperationLogging;
 using Jalrinix.OperationLogging.Logging.Entities;

@@ -11,7 +11,6 @@ using Volo.Abp.Threading;
 using Volo.Abp.Uow;
 using System.Linq;
 using Volo.Abp.Domain.Entities;
-using Jalrinix.Utility;
 
 namespace Jalrinix.SparePartManagement.ProductFactories
 {

@@ -33,30 +33,29 @@ public interface IProductSkuManager : IDomainService
     Task<ProductSku> FindAsync(Guid productId, Guid roomId, DateTime? productionDate = null, Guid? shelfId = null);
 
     /// <summary>
-    /// Returns the SKU together with a decimal named done, which the caller can compare with the
-    /// quantity it asked for.
+    /// Returns the SKU together with BeforeNum, its quantity before this change.
     /// </summary>
-    Task<(ProductSku sku, decimal done)> CheckOutStoreAsync(Guid skuId, decimal num,Guid storeFormId,Guid storeFormItemid,string assetCodes =null);
-    Task<(ProductSku sku, decimal done)> CheckOutStoreAsync(StoreFormItem storeformitem);
+    Task<(ProductSku Sku, decimal BeforeNum)> CheckOutStoreAsync(Guid skuId, decimal num,Guid storeFormId,Guid storeFormItemid,string assetCodes =null);
+    Task<(ProductSku Sku, decimal BeforeNum)> CheckOutStoreAsync(StoreFormItem storeformitem);
 
       /// <summary>
       /// skuId may be null, in which case the SKU is identified by product, room, production date
       /// and shelf.
       /// </summary>
-      Task<(ProductSku sku, decimal done)> CheckInStoreAsync(Guid? skuId, Guid productId,Guid roomId, decimal num,Guid storeFormId,Guid storeFormItemid, DateTime? productionDate = null,Guid? shelfId = null, string assetCodes =null);
-      Task<(ProductSku sku, decimal done)> CheckInStoreAsync(StoreFormItem storeformitem);
+      Task<(ProductSku Sku, decimal BeforeNum)> CheckInStoreAsync(Guid? skuId, Guid productId,Guid roomId, decimal num,Guid storeFormId,Guid storeFormItemid, DateTime? productionDate = null,Guid? shelfId = null, string assetCodes =null);
+      Task<(ProductSku Sku, decimal BeforeNum)> CheckInStoreAsync(StoreFormItem storeformitem);
       /// <summary>
       /// Stock-out variant that needs an existing skuId, unlike the nullable id taken by the
       /// stock-in methods.
       /// </summary>
-      Task<(ProductSku sku, decimal done)> OutStoreAsync(Guid skuId, decimal num,Guid storeFormId,Guid storeFormItemid, string assetCodes =null);
+      Task<(ProductSku Sku, decimal BeforeNum)> OutStoreAsync(Guid skuId, decimal num,Guid storeFormId,Guid storeFormItemid, string assetCodes =null);
 
-      Task<(ProductSku sku, decimal done)> InStoreAsync(Guid? skuId, Guid productId, Guid roomId, decimal num, Guid storeFormId, Guid storeFormItemid, DateTime? productionDate = null, Guid? shelfId = null, string assetCodes = null);
-      Task<(ProductSku sku, decimal done)> InStoreAsync(StoreFormItem storeformItem);
+      Task<(ProductSku Sku, decimal BeforeNum)> InStoreAsync(Guid? skuId, Guid productId, Guid roomId, decimal num, Guid storeFormId, Guid storeFormItemid, DateTime? productionDate = null, Guid? shelfId = null, string assetCodes = null);
+      Task<(ProductSku Sku, decimal BeforeNum)> InStoreAsync(StoreFormItem storeformItem);
       /// <summary>
       /// Stock-in variant for an existing SKU, with no production date, shelf or asset codes.
       /// </summary>
-      Task<(ProductSku sku, decimal done)> InStoreAsync(Guid skuId, decimal num, Guid storeFormId, Guid storeFormItemid);
+      Task<(ProductSku Sku, decimal BeforeNum)> InStoreAsync(Guid skuId, decimal num, Guid storeFormId, Guid storeFormItemid);
 
 
 

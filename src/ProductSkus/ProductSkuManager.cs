@@ -141,12 +141,12 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// <param name="shelfId"></param>
         /// <param name="assetCodes">资产编码</param>
         /// <returns>sku和盘点前的库存数量</returns>
-        public async Task<(ProductSku, decimal)> CheckInStoreAsync(Guid? skuId, Guid productId, Guid roomId, decimal num, Guid storeFormId,/*盘点单Id*/ Guid storeFormItemid,/*盘点单详情Id*/ DateTime? productionDate = null, Guid? shelfId = null, string assetCodes = null)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> CheckInStoreAsync(Guid? skuId, Guid productId, Guid roomId, decimal num, Guid storeFormId,/*盘点单Id*/ Guid storeFormItemid,/*盘点单详情Id*/ DateTime? productionDate = null, Guid? shelfId = null, string assetCodes = null)
         {
             return await SkuInStore(skuId, productId, roomId, num, storeFormId, storeFormItemid, productionDate, shelfId, assetCodes, true).ConfigureAwait(false);
         }
 
-        public async Task<(ProductSku, decimal)> CheckInStoreAsync(StoreFormItem storeformitem)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> CheckInStoreAsync(StoreFormItem storeformitem)
         {
             return await SkuInStore(storeformitem, true).ConfigureAwait(false);
         }
@@ -159,7 +159,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// <param name="storeFormItemid">盘点单详情Id</param>
         /// <param name="assetCodes">资产编码</param>
         /// <returns>sku和盘点前的库存数量</returns>
-        public async Task<(ProductSku, decimal)> CheckOutStoreAsync(Guid skuId, decimal num, Guid storeFormId, /*盘点单Id*/ Guid storeFormItemid,/*盘点单详情Id*/ string assetCodes = null)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> CheckOutStoreAsync(Guid skuId, decimal num, Guid storeFormId, /*盘点单Id*/ Guid storeFormItemid,/*盘点单详情Id*/ string assetCodes = null)
         {
             return await SkuOutStore(skuId, num, storeFormId, storeFormItemid, assetCodes, true).ConfigureAwait(false);
         }
@@ -168,7 +168,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// </summary>
         /// <param name="storeformitem"></param>
         /// <returns></returns>
-        public async Task<(ProductSku, decimal)> CheckOutStoreAsync(StoreFormItem storeformitem)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> CheckOutStoreAsync(StoreFormItem storeformitem)
         {
             return await SkuOutStore(storeformitem, true).ConfigureAwait(false);
         }
@@ -186,7 +186,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// <param name="shelfId">货架Id</param>
         /// <param name="assetCodes">资产编码</param>
         /// <returns>sku和入库前的库存数量</returns>
-        public async Task<(ProductSku, decimal)> InStoreAsync(Guid? skuId, Guid productId, Guid roomId, decimal num, Guid storeFormId,/*入库单Id*/ Guid storeFormItemid,/*入库单详情Id*/ DateTime? productionDate = null, Guid? shelfId = null, string assetCodes = null)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> InStoreAsync(Guid? skuId, Guid productId, Guid roomId, decimal num, Guid storeFormId,/*入库单Id*/ Guid storeFormItemid,/*入库单详情Id*/ DateTime? productionDate = null, Guid? shelfId = null, string assetCodes = null)
         {
             return await SkuInStore(skuId, productId, roomId, num, storeFormId, storeFormItemid, productionDate, shelfId, assetCodes).ConfigureAwait(false);
         }
@@ -196,7 +196,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// </summary>
         /// <param name="storeformItem"></param>
         /// <returns></returns>
-        public async Task<(ProductSku, decimal)> InStoreAsync(StoreFormItem storeformItem)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> InStoreAsync(StoreFormItem storeformItem)
         {
             return await SkuInStore(storeformItem).ConfigureAwait(false);
         }
@@ -211,7 +211,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// <param name="storeFormItemid">入库单项Id</param>
         /// <param name="assetCodes">资产编码</param>
         /// <returns>sku和出库前的库存数量</returns>
-        public async Task<(ProductSku, decimal)> OutStoreAsync(Guid skuId, decimal num, Guid storeFormId,/*入库单Id*/ Guid storeFormItemid,/*入库单详情Id*/ string assetCodes = null)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> OutStoreAsync(Guid skuId, decimal num, Guid storeFormId,/*入库单Id*/ Guid storeFormItemid,/*入库单详情Id*/ string assetCodes = null)
         {
             return await SkuOutStore(skuId, num, storeFormId, storeFormItemid, assetCodes).ConfigureAwait(false);
         }
@@ -357,7 +357,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         /// <param name="storeFormId">入库单Id</param>
         /// <param name="storeFormItemid">入库单详情Id</param>
         /// <returns>sku和入库前的库存数量</returns>
-        public async Task<(ProductSku, decimal)> InStoreAsync(Guid id, decimal num, Guid storeFormId,/*入库单Id*/ Guid storeFormItemid)
+        public async Task<(ProductSku Sku, decimal BeforeNum)> InStoreAsync(Guid id, decimal num, Guid storeFormId,/*入库单Id*/ Guid storeFormItemid)
         {
 
             // When the id is unknown, this returns a null SKU and 0 instead of throwing.

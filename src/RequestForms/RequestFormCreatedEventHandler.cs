@@ -36,7 +36,7 @@ namespace Jalrinix.SparePartManagement.RequestForms
                         eventData.Entity.BusinessKey,
                         eventData.Entity.BusinessType.ToBusinessLinkType(),
                         eventData.Entity.Batch,
-                        businessName: eventData.Entity.BusinessKey,
+                        businessTitle: eventData.Entity.BusinessKey,
                         tenantId: eventData.Entity.TenantId
                     )
                     .ConfigureAwait(false);

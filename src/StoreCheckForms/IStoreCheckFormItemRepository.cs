@@ -1,4 +1,3 @@
-using Jalrinix.SparePartManagement.StoreStocks;
 using Volo.Abp.Domain.Repositories;
 
 namespace Jalrinix.SparePartManagement.StoreCheckForms;

@@ -138,13 +138,13 @@ namespace Jalrinix.SparePartManagement.StoreForms
                 // Records the link from this slip to its requisition, keyed by both ids and both
                 // numbers.
                 await _businessLinkManager.CreateAsync(
-                    sourceRowId: form.Id.ToString(),
-                    sourceType: form.FormType.ToBusinessLinkType(),
-                    targetRowId: requestForm.Id.ToString(),
-                    targetType: requestForm.FormType.ToBusinessLinkType(),
-                    sourceNo: form.Batch,
-                    targetTitle: requestForm.Title,
-                    targetNo: requestForm.Batch,
+                    entityId: form.Id.ToString(),
+                    entityType: form.FormType.ToBusinessLinkType(),
+                    businessId: requestForm.Id.ToString(),
+                    businessType: requestForm.FormType.ToBusinessLinkType(),
+                    entityTitle: form.Batch,
+                    businessTitle: requestForm.Title,
+                    businessCode: requestForm.Batch,
                     form.TenantId
                  ).ConfigureAwait(false);
             }
@@ -345,7 +345,7 @@ namespace Jalrinix.SparePartManagement.StoreForms
             using (var uow = _unitOfWorkManager.Begin(requiresNew: true))
             {
                 // 修改状态
-                await _inventoryManager.CancelAsync(userId, entity.Batch).ConfigureAwait(false);
+                await _inventoryManager.CancelAsync(userId, entity.Batch, null).ConfigureAwait(false);
                 //处理数据
                 foreach (var item in entity.Items)
                 {

@@ -1,6 +1,5 @@
 using Jalrinix.Abp.Trees;
 using Jalrinix.SparePartManagement.StoreRooms;
-using Jalrinix.SparePartManagement.Trees;
 using Volo.Abp.Domain.Repositories;
 
 namespace Jalrinix.SparePartManagement.StoreRoomAreas;

@@ -1,4 +1,3 @@
-using Jalrinix.SparePartManagement.Rooms;
 using Volo.Abp.DependencyInjection;
 
 namespace Jalrinix.SparePartManagement.StoreRooms;

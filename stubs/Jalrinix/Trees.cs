@@ -1,0 +1,52 @@
+// Stand-in for the Jalrinix.Abp.Trees package, which no registry serves: the tree contract of the
+// module's category and store-area entities, and a repository over the in-memory stand-in whose
+// insert places a node in its tree (Level and Code).
+using Volo.Abp.Domain.Entities;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Domain.Repositories.MemoryDb;
+using Volo.Abp.Modularity;
+
+namespace Jalrinix.Abp.Trees
+{
+    public interface ITree<T> : IEntity<Guid> where T : ITree<T>
+    {
+        /// <summary>The codes of the ancestors and of this node, joined with dots ("00001.00002").</summary>
+        string Code { get; set; }
+
+        /// <summary>1 for a root, the parent's level + 1 below it.</summary>
+        int Level { get; set; }
+
+        Guid? ParentId { get; set; }
+
+        T Parent { get; set; }
+
+        ICollection<T> Children { get; set; }
+
+        string DisplayName { get; set; }
+
+        int ChildrenCount { get; set; }
+    }
+
+    public interface ITreeRepository<T> : IRepository<T, Guid> where T : class, ITree<T>
+    {
+    }
+
+    public class TreeRepository<T> : MemoryDbRepository<T, Guid>, ITreeRepository<T> where T : class, ITree<T>
+    {
+        public override async Task<T> InsertAsync(T entity, bool autoSave = false, CancellationToken cancellationToken = default)
+        {
+            var parent = entity.ParentId.HasValue ? await FindAsync(entity.ParentId.Value, cancellationToken: cancellationToken) : null;
+            var siblings = Query<T>().Where(x => x.ParentId == entity.ParentId).Select(x => x.Code).ToList();
+            var last = siblings.Select(c => int.TryParse(c?.Split('.').Last(), out var n) ? n : 0).DefaultIfEmpty(0).Max();
+            var code = (last + 1).ToString("D5");
+
+            entity.Level = parent == null ? 1 : parent.Level + 1;
+            entity.Code = parent == null ? code : $"{parent.Code}.{code}";
+            return await base.InsertAsync(entity, autoSave, cancellationToken);
+        }
+    }
+
+    public class AbpTreesDomainModule : AbpModule
+    {
+    }
+}

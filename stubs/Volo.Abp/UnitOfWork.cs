@@ -53,17 +53,31 @@ namespace Volo.Abp.Uow
                 : serviceProvider.GetRequiredService<EventBus.Local.LocalEventBus>().PublishAsync(eventData, onUnitOfWorkComplete: false);
         }
 
-        public IUnitOfWork Current => Ambient.Value;
+        /// <summary>The innermost unit of work that has not completed yet.</summary>
+        public IUnitOfWork Current
+        {
+            get
+            {
+                var uow = Ambient.Value;
+                while (uow is { IsCompleted: true })
+                {
+                    uow = uow.Outer;
+                }
+
+                return uow;
+            }
+        }
 
         public IUnitOfWork Begin(bool requiresNew = false, bool isTransactional = false)
         {
-            var outer = Ambient.Value;
-            if (outer != null && !requiresNew)
+            var current = Current;
+            if (current != null && !requiresNew)
             {
-                return new ChildUnitOfWork(outer);
+                return new ChildUnitOfWork(current);
             }
 
-            var uow = new UnitOfWork(_publish, () => Ambient.Value = outer);
+            var outer = Ambient.Value;
+            var uow = new UnitOfWork(_publish, outer, () => Ambient.Value = outer);
             Ambient.Value = uow;
             return uow;
         }
@@ -75,14 +89,18 @@ namespace Volo.Abp.Uow
             private readonly Queue<object> _localEvents = new();
             private readonly Queue<object> _distributedEvents = new();
             private readonly List<Func<Task>> _completedHandlers = new();
-            private bool _completed;
             private bool _disposed;
 
             public Guid Id { get; } = Guid.NewGuid();
 
-            public UnitOfWork(Func<bool, object, Task> publish, Action restore)
+            public UnitOfWork Outer { get; }
+
+            public bool IsCompleted { get; private set; }
+
+            public UnitOfWork(Func<bool, object, Task> publish, UnitOfWork outer, Action restore)
             {
                 _publish = publish;
+                Outer = outer;
                 _restore = restore;
             }
 
@@ -93,7 +111,7 @@ namespace Volo.Abp.Uow
 
             public async Task CompleteAsync(CancellationToken cancellationToken = default)
             {
-                if (_completed)
+                if (IsCompleted)
                 {
                     throw new AbpException("This unit of work is already completed.");
                 }
@@ -105,7 +123,7 @@ namespace Volo.Abp.Uow
                     await _publish(distributed, (distributed ? _distributedEvents : _localEvents).Dequeue());
                 }
 
-                _completed = true;
+                IsCompleted = true;
                 foreach (var handler in _completedHandlers)
                 {
                     await handler();

@@ -1,7 +1,6 @@
 using Jalrinix.SparePartManagement.ProductCategories;
 using Jalrinix.SparePartManagement.ProductSkus;
 using Jalrinix.SparePartManagement.Products;
-using Volo.Abp.Domain.Repositories.MemoryDb;
 using Xunit;
 
 namespace Jalrinix.SparePartManagement.Tests;
@@ -15,12 +14,10 @@ public class ProductCategoryRepositoryTests : SparePartManagementTestBase
         var power = await repository.InsertAsync(new ProductCategory(Guid.NewGuid(), "power", "P", null, null, description: "power parts"));
         var fans = await repository.InsertAsync(new ProductCategory(Guid.NewGuid(), "fans", "PF", null, null, power.Id, "power fans"));
         await repository.InsertAsync(new ProductCategory(Guid.NewGuid(), "fans", "F", null, null));
-        var skus = GetRequiredService<IProductSkuRepository>();
+        var (products, skus) = (GetRequiredService<IProductRepository>(), GetRequiredService<IProductSkuRepository>());
         foreach (var (category, minStock, num) in new[] { (power.Id, 5m, 3m), (fans.Id, 2m, 6m), (fans.Id, 1m, 4m) })
         {
-            var product = new Product(Guid.NewGuid(), "part", productCategoryId: category) { MinStock = minStock };
-            // Stored directly: a repository insert runs ProductStockCreateJob, whose manager needs IProductRepository.
-            GetRequiredService<MemoryDatabase>().Table(typeof(Product)).Add(new MemoryDbRow { Entity = product });
+            var product = await products.InsertAsync(new Product(Guid.NewGuid(), "part", productCategoryId: category) { MinStock = minStock });
             await skus.InsertAsync(new ProductSku(Guid.Empty, product.Id, Guid.NewGuid(), num));
         }
 

@@ -5,8 +5,6 @@ using Jalrinix.SparePartManagement.StoreForms;
 using Jalrinix.SparePartManagement.StoreRoomAreas;
 using Jalrinix.SparePartManagement.StoreRooms;
 using Jalrinix.SparePartManagement.Suppliers;
-using Microsoft.Extensions.DependencyInjection;
-using Volo.Abp.BackgroundJobs;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Xunit;
@@ -16,10 +14,6 @@ namespace Jalrinix.SparePartManagement.Tests;
 public class ProductRepositoryTests : SparePartManagementTestBase
 {
     private readonly Guid _r1 = Guid.NewGuid(), _r2 = Guid.NewGuid(), _shelf = Guid.NewGuid(), _pump = Guid.NewGuid(), _seal = Guid.NewGuid(), _valve = Guid.NewGuid();
-
-    /// <summary>The test inserts the stock record itself, so the job creating it on product insert does nothing.</summary>
-    protected override void ConfigureServices(IServiceCollection services) =>
-        services.AddTransient<NoStockJob>().PostConfigure<AbpBackgroundJobOptions>(o => o.JobTypes[typeof(ProductStockCreateJobArgs)] = typeof(NoStockJob));
 
     [Fact]
     public async Task Finds_filters_pages_and_counts_products()
@@ -80,7 +74,7 @@ public class ProductRepositoryTests : SparePartManagementTestBase
         await products.InsertAsync(new Product(_pump, "pump", "P-1", supplier.Id, qrCode: "QR-1").AddQrCode(new ProductQrCode(Guid.NewGuid(), _pump, "QR-2")));
         await products.InsertAsync(new Product(_seal, "pump seal", "P-2", parentId: _pump));
         await products.InsertAsync(new Product(_valve, "valve", "V-1"));
-        await InsertAsync(new ProductStock(Guid.NewGuid(), _pump, 8, 8));
+        await GetRequiredService<IProductStockManager>().AddAsync(_pump, 8);
         await InsertAsync(new ProductSku(Guid.NewGuid(), _pump, _r1, 5, 1, WarrantyTypes.Year, null, productionDate: DateTime.Now.AddYears(-2), shelfId: _shelf));
         await InsertAsync(new ProductSku(Guid.NewGuid(), _pump, _r2, 3, 10, WarrantyTypes.Day, null, productionDate: DateTime.Now));
         await InsertAsync(new ProductSku(Guid.NewGuid(), _seal, _r1, 2, shelfId: _shelf));
@@ -96,9 +90,4 @@ public class ProductRepositoryTests : SparePartManagementTestBase
     }
 
     private Task<T> InsertAsync<T>(T entity) where T : class, IEntity<Guid> => GetRequiredService<IRepository<T, Guid>>().InsertAsync(entity);
-
-    private class NoStockJob : AsyncBackgroundJob<ProductStockCreateJobArgs>
-    {
-        public override Task ExecuteAsync(ProductStockCreateJobArgs args) => Task.CompletedTask;
-    }
 }

@@ -2,7 +2,6 @@ using Jalrinix.SparePartManagement.ProductSkus;
 using Jalrinix.SparePartManagement.Products;
 using Jalrinix.SparePartManagement.StoreRoomAreas;
 using Jalrinix.SparePartManagement.StoreRooms;
-using Volo.Abp.Domain.Repositories.MemoryDb;
 using Xunit;
 
 namespace Jalrinix.SparePartManagement.Tests;
@@ -13,9 +12,7 @@ public class ProductSkuRepositoryTests : SparePartManagementTestBase
     public async Task Filters_pages_sums_and_fills_skus()
     {
         var repository = GetRequiredService<IProductSkuRepository>();
-        var product = new Product(Guid.NewGuid(), "bearing");
-        // Stored directly: a repository insert runs ProductStockCreateJob, whose manager needs IProductRepository.
-        GetRequiredService<MemoryDatabase>().Table(typeof(Product)).Add(new MemoryDbRow { Entity = product });
+        var product = await GetRequiredService<IProductRepository>().InsertAsync(new Product(Guid.NewGuid(), "bearing"));
         var room = await GetRequiredService<IStoreRoomRepository>().InsertAsync(new StoreRoom(Guid.NewGuid(), "main", "S01", true, null));
         var shelf = await GetRequiredService<IStoreRoomAreaRepository>().InsertAsync(new StoreRoomArea(Guid.NewGuid(), room.Id, "A"));
         var day = new DateTime(2026, 1, 1);

@@ -2,7 +2,6 @@ using Jalrinix.SparePartManagement.RequestFormItems;
 using Jalrinix.SparePartManagement.RequestForms;
 using Jalrinix.SparePartManagement.StoreRooms;
 using Volo.Abp.Domain.Repositories;
-using Volo.Abp.Domain.Repositories.MemoryDb;
 using Xunit;
 
 namespace Jalrinix.SparePartManagement.Tests;
@@ -20,25 +19,16 @@ public class RequestFormRepositoryTests : SparePartManagementTestBase
         take.Items.Add(new RequestFormItem(Guid.NewGuid(), product, take.Id, room, null, null, null, 2));
         var move = new RequestForm(Guid.NewGuid(), "pump move", bobId, day.AddDays(1), "bob", RequestFormState.Reviewed, RequestFormType.MoveStore, "R002");
         move.Items.Add(new RequestFormItem(Guid.NewGuid(), product, move.Id, otherRoom, null, room, null, 1));
-        Store(take, day);
-        Store(move, day.AddDays(1));
+        await repository.InsertAsync(take);
+        var betweenInserts = DateTime.Now;
+        await repository.InsertAsync(move);
 
-        Assert.Equal(1, await repository.GetCountByCreationTimeAsync(day.AddDays(1)));
+        Assert.Equal(1, await repository.GetCountByCreationTimeAsync(betweenInserts));
         var listed = Assert.Single(await repository.GetListAsync(roomId: room, ids: new[] { take.Id, move.Id }, includeDetails: true));
         Assert.Equal("main", listed.Items.Single().Room.Name);
         Assert.Equal(move.Id, Assert.Single(await repository.GetListAsync(toRoomId: room)).Id);
         Assert.Equal(move.Id, Assert.Single(await repository.GetListAsync(filterText: "R00", maxResultCount: 1)).Id);
         Assert.Equal(2, await repository.GetCountAsync(filterText: "pump"));
         Assert.Equal(1, await repository.GetCountAsync(userId: bobId, requestDateMin: day.AddDays(1)));
-    }
-
-    /// <summary>
-    /// Stores the form created at the given time without the created event, whose handler needs
-    /// the business-link repository of another branch.
-    /// </summary>
-    private void Store(RequestForm form, DateTime creationTime)
-    {
-        typeof(RequestForm).GetProperty(nameof(RequestForm.CreationTime))!.SetValue(form, creationTime);
-        GetRequiredService<MemoryDatabase>().Table(typeof(RequestForm)).Add(new MemoryDbRow { Entity = form });
     }
 }

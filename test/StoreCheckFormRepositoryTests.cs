@@ -2,7 +2,6 @@ using Jalrinix.SparePartManagement.Products;
 using Jalrinix.SparePartManagement.StoreCheckForms;
 using Jalrinix.SparePartManagement.StoreRooms;
 using Volo.Abp.Domain.Repositories;
-using Volo.Abp.Domain.Repositories.MemoryDb;
 using Xunit;
 
 namespace Jalrinix.SparePartManagement.Tests;
@@ -14,9 +13,7 @@ public class StoreCheckFormRepositoryTests : SparePartManagementTestBase
     {
         var repository = GetRequiredService<IStoreCheckFormRepository>();
         var room = await GetRequiredService<IRepository<StoreRoom, Guid>>().InsertAsync(new StoreRoom(Guid.NewGuid(), "main", "S01", true, null));
-        var product = new Product(Guid.NewGuid(), "valve");
-        // Stored without the created event: its handler needs the product repositories of another branch.
-        GetRequiredService<MemoryDatabase>().Table(typeof(Product)).Add(new MemoryDbRow { Entity = product });
+        var product = await GetRequiredService<IProductRepository>().InsertAsync(new Product(Guid.NewGuid(), "valve"));
         var (jobId, userId) = (Guid.NewGuid(), Guid.NewGuid());
         var east = new StoreCheckForm(Guid.NewGuid(), room.Id, userId, "alice", jobId: jobId, title: "east shelf") { Batch = "PD001" };
         east.AddProduct(product.Id, 2);

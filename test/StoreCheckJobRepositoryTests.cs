@@ -1,6 +1,5 @@
 using Jalrinix.SparePartManagement.StoreCheckJobs;
 using Jalrinix.SparePartManagement.StoreChecks;
-using Volo.Abp.Domain.Repositories.MemoryDb;
 using Xunit;
 
 namespace Jalrinix.SparePartManagement.Tests;
@@ -18,8 +17,10 @@ public class StoreCheckJobRepositoryTests : SparePartManagementTestBase
         var overdue = new StoreCheckJob(Guid.NewGuid(), plan.Id, room, now.AddDays(-3), now.AddDays(-1), "overdue job");
         var done = new StoreCheckJob(Guid.NewGuid(), plan.Id, room, now.AddDays(-4), now.AddDays(-1), "done job") { Status = StoreCheckJobStatus.Completed };
         var open = new StoreCheckJob(Guid.NewGuid(), plan.Id, room, now.AddDays(-1), now.AddDays(1), "open job");
-        // Stored without the created event: its handler needs the product repository of another branch.
-        GetRequiredService<MemoryDatabase>().Table(typeof(StoreCheckJob)).AddRange(new[] { overdue, done, open }.Select(e => new MemoryDbRow { Entity = e }));
+        foreach (var job in new[] { overdue, done, open })
+        {
+            await repository.InsertAsync(job);
+        }
 
         var expired = Assert.Single(await repository.GetListAsync(expired: true, includeDetails: true));
 

@@ -1,4 +1,8 @@
 using Jalrinix.SparePartManagement.MemoryDb;
+using Jalrinix.SparePartManagement.Products;
+using Jalrinix.SparePartManagement.StoreForms;
+using Jalrinix.SparePartManagement.StoreRoomAreas;
+using Jalrinix.SparePartManagement.StoreRooms;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp;
@@ -48,5 +52,36 @@ public abstract class SparePartManagementTestBase : IAsyncLifetime
         using var uow = GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true);
         await action();
         await uow.CompleteAsync();
+    }
+
+    /// <summary>A store room with one shelf.</summary>
+    protected async Task<(StoreRoom Room, StoreRoomArea Shelf)> CreateRoomAsync(string code = "S01")
+    {
+        var room = await GetRequiredService<IStoreRoomRepository>().InsertAsync(new StoreRoom(Guid.NewGuid(), $"room {code}", code, true, code));
+        var shelf = await GetRequiredService<IStoreRoomAreaRepository>().InsertAsync(new StoreRoomArea(Guid.NewGuid(), room.Id, $"{code}-A"));
+        return (room, shelf);
+    }
+
+    /// <summary>A product, created in a unit of work as a host does (its stock record follows).</summary>
+    protected async Task<Product> CreateProductAsync(string name = "bearing", Guid? categoryId = null)
+    {
+        Product product = null!;
+        await WithUnitOfWorkAsync(async () =>
+            product = await GetRequiredService<IProductRepository>().InsertAsync(new Product(Guid.NewGuid(), name, productCategoryId: categoryId)));
+        return product;
+    }
+
+    /// <summary>Runs one store form of the given type with one line through StoreFormManager; returns the line.</summary>
+    protected async Task<StoreFormItem> RunStoreFormAsync(StoreFormType type, Guid productId, Guid roomId, decimal num, Guid? shelfId = null, Guid? skuId = null)
+    {
+        var manager = GetRequiredService<IStoreFormManager>();
+        StoreFormItem item = null!;
+        await WithUnitOfWorkAsync(async () =>
+        {
+            var form = new StoreForm(Guid.NewGuid(), type.ToString(), await manager.NextBatchAsync(), type, Guid.NewGuid(), "operator", DateTime.Now);
+            form.Items.Add(item = new StoreFormItem(Guid.NewGuid(), form.Id, productId, roomId, num, productSkuId: skuId, shelfId: shelfId));
+            await manager.CreateAsync(form, insert: true);
+        });
+        return item;
     }
 }

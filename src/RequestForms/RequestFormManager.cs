@@ -106,7 +106,7 @@ namespace Jalrinix.SparePartManagement.RequestForms
                     item.Remark).SetAssetCodes(item.AssetCodes);
                 storeForm.Items.Add(storeFormItem);
             }
-            await _storeFormManager.CreateAsync(storeForm).ConfigureAwait(false);
+            await _storeFormManager.CreateAsync(storeForm, insert: true).ConfigureAwait(false);
         }
         /// <summary>
         /// The outbound form gets suffix "-1" and draws from each item's source room and SKU;
@@ -136,7 +136,7 @@ namespace Jalrinix.SparePartManagement.RequestForms
 
             storeForm.Items.Add(storeFormItem);
             }
-            await _storeFormManager.CreateAsync(storeForm).ConfigureAwait(false);
+            await _storeFormManager.CreateAsync(storeForm, insert: true).ConfigureAwait(false);
         }
     }
 }

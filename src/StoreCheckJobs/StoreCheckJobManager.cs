@@ -73,7 +73,7 @@ namespace Jalrinix.SparePartManagement.StoreCheckJobs
             var plan = await _storeCheckPlanRepository.FindAsync(job.PlanId);
             if (plan != null)
             {
-                await _businessLinkManager.CreateAsync(job.Id.ToString(), BusinessLinkBusinessType.StoreCheckPlan, plan.Id.ToString(), BusinessLinkBusinessType.StoreCheckJob, job.Title, plan.Name, null, job.TenantId);
+                await _businessLinkManager.CreateAsync(job.Id.ToString(), BusinessLinkBusinessType.StoreCheckJob, plan.Id.ToString(), BusinessLinkBusinessType.StoreCheckPlan, job.Title, plan.Name, null, job.TenantId);
             }
 
         }

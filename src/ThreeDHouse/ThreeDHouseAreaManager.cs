@@ -87,22 +87,18 @@ namespace Jalrinix.SparePartManagement.ThreeDHouse
                 var oldAreas = new List<StoreRoomArea>();
                 var deletedAreas = new List<StoreRoomArea>();
                 var roomAreas = await _storeRoomAreaRepository.GetListByRoomIdAsync(room.Id).ConfigureAwait(false);
-                // Level-1 areas whose code no longer matches any aisle number are marked for
-                // deletion.
+                // Areas of each level whose code no longer matches any aisle, group or bin number
+                // anywhere in the layout are marked for deletion.
                 GetDeletedAreas(entity.Stores.Select(x => x.No), 1, deletedAreas, roomAreas);/*删除的*/
+                GetDeletedAreas(entity.Stores.SelectMany(x => x.Groups).Select(x => x.No), 2, deletedAreas, roomAreas);/*删除的*/
+                GetDeletedAreas(entity.Stores.SelectMany(x => x.Groups).SelectMany(x => x.Bins).Select(x => x.No), 3, deletedAreas, roomAreas);/*删除的*/
                 foreach (var store in entity.Stores)
                 {
                     // 巷道
                     var roomArea = await CreateOrUpdateRoomArea(room.Id, store.No, store.Name, newAreas, oldAreas).ConfigureAwait(false);
-                    // Level-2 areas are checked against this aisle's groups only, so a group
-                    // present under another aisle can still be marked here.
-                    GetDeletedAreas(store.Groups.Select(x => x.No), 2, deletedAreas, roomAreas);/*删除的*/
 
                     foreach (var group in store.Groups)
                     {
-                        // Likewise level-3 areas are checked against this group's bins only.
-                        GetDeletedAreas(group.Bins.Select(x => x.No), 3, deletedAreas, roomAreas);/*删除的*/
-
                         // 货架区域
                         var groupRoomArea = await CreateOrUpdateRoomArea(room.Id, group.No, group.Name, newAreas, oldAreas, roomArea.Id).ConfigureAwait(false);
 
@@ -162,8 +158,7 @@ namespace Jalrinix.SparePartManagement.ThreeDHouse
             var roomArea = await _storeRoomAreaRepository.FindByAreaCodeAsync(areaCode).ConfigureAwait(false);
             if (roomArea == null)
             {
-                // The area code is not passed to the constructor here.
-                roomArea = new StoreRoomArea(GuidGenerator.Create(), roomId, areaName, parentId);
+                roomArea = new StoreRoomArea(GuidGenerator.Create(), roomId, areaName, parentId).SetAreaCode(areaCode);
                 newAreas.Add(roomArea);
             }
             else

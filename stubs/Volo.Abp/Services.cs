@@ -241,7 +241,7 @@ namespace Volo.Abp.Domain
         public override void PostConfigureServices(ServiceConfigurationContext context)
         {
             var handlerTypes = context.Services
-                .Select(s => s.ImplementationType)
+                .Select(s => s.ImplementationType ?? s.ImplementationInstance?.GetType())
                 .Where(t => t != null && !t.IsAbstract && !t.IsGenericTypeDefinition && EventHandlerInvoker.IsHandler(t))
                 .Distinct()
                 .ToList();

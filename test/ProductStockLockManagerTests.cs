@@ -1,0 +1,23 @@
+using Jalrinix.SparePartManagement.ProductStockLocking;
+using Xunit;
+
+namespace Jalrinix.SparePartManagement.Tests;
+
+public class ProductStockLockManagerTests : SparePartManagementTestBase
+{
+    [Fact]
+    public async Task Unlocking_frees_only_the_lock_of_that_product_and_form_and_a_missing_lock_is_no_error()
+    {
+        var manager = GetRequiredService<IProductStockLockManager>();
+        var repository = GetRequiredService<IProductStockLockRepository>();
+        Guid pump = Guid.NewGuid(), seal = Guid.NewGuid(), form = Guid.NewGuid();
+        await manager.LockAsync(pump, form, 3);
+        await manager.LockAsync(seal, form, 9);
+
+        await manager.UnlockAsync(seal, form);
+        await manager.UnlockAsync(seal, form);
+        await manager.UnlockAsync(pump, Guid.NewGuid());
+
+        Assert.Equal((3m, 0m), (await repository.SumAsync(pump), await repository.SumAsync(seal)));
+    }
+}

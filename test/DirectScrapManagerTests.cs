@@ -53,4 +53,28 @@ public class DirectScrapManagerTests : SparePartManagementTestBase
         var error = await Assert.ThrowsAsync<BusinessException>(() => manager.DirectPas(tooMuch.Id));
         Assert.Equal("SparePartManagement:00001", error.Code);
     }
+
+    [Fact]
+    public async Task A_direct_pass_approves_the_scrap_and_issues_it_through_a_scrap_store_form()
+    {
+        var (scrap, skuId) = await CreateScrapAsync(10, 4);
+
+        await GetRequiredService<IDirectScrapManager>().DirectPas(scrap.Id);
+
+        Assert.Equal(FlowStatus.Pass, (await GetRequiredService<IRepository<DirectScrap>>().GetAsync(x => x.Id == scrap.Id)).FlowStatus);
+        Assert.Equal(6, (await GetRequiredService<IProductSkuRepository>().GetAsync(skuId)).Num);
+        Assert.Equal(scrap.Id, Assert.Single(await ScrapFormsAsync()).DirectScrapId);
+    }
+
+    [Fact]
+    public async Task GetById_finds_a_scrap_of_another_tenant_and_restores_the_tenant_filter()
+    {
+        var scraps = GetRequiredService<IRepository<DirectScrap>>();
+        var scrap = await scraps.InsertAsync(new DirectScrap(Guid.NewGuid()) { Title = "other tenant", TenantId = Guid.NewGuid() });
+        Assert.Null(await scraps.FindAsync(x => x.Id == scrap.Id));
+
+        Assert.Equal(scrap.Id, (await GetRequiredService<DirectScrapManager>().GetById(scrap.Id)).Id);
+
+        Assert.Null(await scraps.FindAsync(x => x.Id == scrap.Id));
+    }
 }

@@ -50,4 +50,16 @@ public class ThreeDHouseAreaManagerTests : SparePartManagementTestBase
         Assert.DoesNotContain(last, x => x.AreaCode == "A1-B2");
         Assert.All(last, x => Assert.Equal(first[x.AreaCode], x.Id));
     }
+
+    [Fact]
+    public async Task The_next_number_is_the_area_count_plus_one_padded_to_three_digits()
+    {
+        var manager = GetRequiredService<IThreeDHouseAreaManager>();
+        Assert.Equal("001", await manager.GetNextNoAsync());
+
+        await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout());
+        await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout());
+
+        Assert.Equal("003", await manager.GetNextNoAsync());
+    }
 }

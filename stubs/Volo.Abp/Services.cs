@@ -194,7 +194,7 @@ namespace Volo.Abp.Domain.Services
 
         protected IClock Clock => LazyServiceProvider.LazyGetRequiredService<IClock>();
 
-        protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetService<IGuidGenerator>(new SimpleGuidGenerator());
+        protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetRequiredService<IGuidGenerator>();
 
         protected ICurrentTenant CurrentTenant => LazyServiceProvider.LazyGetRequiredService<ICurrentTenant>();
 

@@ -77,4 +77,18 @@ public class DirectScrapManagerTests : SparePartManagementTestBase
 
         Assert.Null(await scraps.FindAsync(x => x.Id == scrap.Id));
     }
+
+    [Fact]
+    public async Task A_revoked_or_repeated_approval_of_a_passed_scrap_issues_nothing_again()
+    {
+        var manager = GetRequiredService<IDirectScrapManager>();
+        var (scrap, skuId) = await CreateScrapAsync(10, 4);
+        await manager.AuditAsync(scrap.Id, ProcessInstanceResult.Approved, null);
+
+        await manager.AuditAsync(scrap.Id, ProcessInstanceResult.Revoked, null);
+        await manager.AuditAsync(scrap.Id, ProcessInstanceResult.Approved, null);
+
+        Assert.Equal(6, (await GetRequiredService<IProductSkuRepository>().GetAsync(skuId)).Num);
+        Assert.Single(await ScrapFormsAsync());
+    }
 }

@@ -38,6 +38,22 @@ public class ProductCategoryManagerTests : SparePartManagementTestBase
     }
 
     [Fact]
+    public async Task A_moved_category_is_coded_under_its_new_parent_and_its_children_follow()
+    {
+        var power = await CreateAsync("power");
+        var tools = await CreateAsync("tools");
+        var fans = await CreateAsync("fans", power.Id);
+        var bearing = await CreateAsync("bearing", fans.Id);
+
+        await Manager.UpdateAsync(fans.Id, "fans", tools.Id);
+
+        var repository = GetRequiredService<IProductCategoryRepository>();
+        var (movedFans, movedBearing) = (await repository.GetAsync(fans.Id), await repository.GetAsync(bearing.Id));
+        Assert.Equal((2, "00002.00001"), (movedFans.Level, movedFans.Code));
+        Assert.Equal((3, "00002.00001.00001"), (movedBearing.Level, movedBearing.Code));
+    }
+
+    [Fact]
     public async Task A_category_with_children_products_or_room_areas_cannot_be_deleted()
     {
         var power = await CreateAsync("power");

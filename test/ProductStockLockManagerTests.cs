@@ -20,4 +20,17 @@ public class ProductStockLockManagerTests : SparePartManagementTestBase
 
         Assert.Equal((3m, 0m), (await repository.SumAsync(pump), await repository.SumAsync(seal)));
     }
+
+    [Fact]
+    public async Task A_second_lock_for_the_same_product_and_form_is_refused_and_unlocking_leaves_nothing_locked()
+    {
+        var manager = GetRequiredService<IProductStockLockManager>();
+        Guid pump = Guid.NewGuid(), form = Guid.NewGuid();
+        Assert.NotNull(await manager.LockAsync(pump, form, 3));
+
+        Assert.Null(await manager.LockAsync(pump, form, 5));
+        await manager.UnlockAsync(pump, form);
+
+        Assert.Equal(0m, await GetRequiredService<IProductStockLockRepository>().SumAsync(pump));
+    }
 }

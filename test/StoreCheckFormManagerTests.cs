@@ -120,3 +120,30 @@ public class StoreCheckFormManagerTests : SparePartManagementTestBase
         await Assert.ThrowsAsync<UserFriendlyException>(() => Forms.CreateCheckFormsByRoomAsync(empty.Id, Forms.Create(empty.Id, Guid.NewGuid(), "li")));
     }
 }
+
+public class StoreCheckFormSplitTests : SparePartManagementTestBase
+{
+    protected override Dictionary<string, string?> Configuration => new()
+    {
+        ["Settings:SparePartManagement.CheckForms.AutoSplitCheckForms"] = "true",
+        ["Settings:SparePartManagement.CheckForms.AutoSplitCheckFormsBaseCount"] = "1"
+    };
+
+    [Fact]
+    public async Task Only_the_first_split_form_gets_the_templates_items_and_each_form_its_own_page_of_products()
+    {
+        var (room, shelf) = await CreateRoomAsync();
+        foreach (var name in new[] { "a", "b", "c" })
+        {
+            await RunStoreFormAsync(StoreFormType.InStore, (await CreateProductAsync(name)).Id, room.Id, 1, shelf.Id);
+        }
+        var forms = GetRequiredService<IStoreCheckFormManager>();
+        var template = forms.Create(room.Id, Guid.NewGuid(), "li");
+        template.Items.Add(new StoreCheckFormItem(Guid.NewGuid()) { ProductId = Guid.NewGuid(), RoomId = room.Id });
+
+        var split = await forms.CreateCheckFormsByRoomAsync(room.Id, template);
+
+        Assert.Equal(new[] { 1, 0, 0 }, split.Select(x => x.Items.Count));
+        Assert.Equal(3, split.Select(x => Assert.Single(x.Products).ProductId).Distinct().Count());
+    }
+}

@@ -1,5 +1,6 @@
 using Jalrinix.SparePartManagement.StoreCheckJobs;
 using Jalrinix.SparePartManagement.StoreChecks;
+using Jalrinix.SparePartManagement.StoreRooms;
 using Volo.Abp;
 using Xunit;
 
@@ -88,5 +89,31 @@ public class StoreCheckPlanManagerTests : SparePartManagementTestBase
         var after = (await JobsOfAsync(plan.Id)).ToDictionary(x => x.Id);
         Assert.Equal((StoreCheckJobStatus.Cancel, "计划停止，自动撤销"), (after[jobs[0].Id].Status, after[jobs[0].Id].CancelRemark));
         Assert.Equal((StoreCheckJobStatus.已提交, (string?)null), (after[jobs[1].Id].Status, after[jobs[1].Id].CancelRemark));
+    }
+
+    [Fact]
+    public async Task Stopping_a_plan_without_cancellAllJob_leaves_its_jobs_running()
+    {
+        var plan = await Plans.CreateAsync("yearly", DateTime.Today, null, roomIds: new List<Guid> { Guid.NewGuid() });
+        await WithUnitOfWorkAsync(() => Plans.PublishAsync(plan.Id));
+
+        await WithUnitOfWorkAsync(() => Plans.StopAsync(plan.Id));
+
+        Assert.Equal(StoreCheckPlanStatus.Stop, (await GetRequiredService<IStoreCheckPlanRepository>().GetAsync(plan.Id)).Status);
+        Assert.Equal(StoreCheckJobStatus.Running, Assert.Single(await JobsOfAsync(plan.Id)).Status);
+    }
+
+    [Fact]
+    public async Task Published_jobs_are_titled_with_their_room_names()
+    {
+        var rooms = GetRequiredService<IStoreRoomRepository>();
+        var main = await rooms.InsertAsync(new StoreRoom(Guid.NewGuid(), "Main store", "S01", true, "S01"));
+        var field = await rooms.InsertAsync(new StoreRoom(Guid.NewGuid(), "Field store", "S02", true, "S02"));
+        var plan = await Plans.CreateAsync("yearly", DateTime.Today, null, roomIds: new List<Guid> { main.Id, field.Id });
+
+        await WithUnitOfWorkAsync(() => Plans.PublishAsync(plan.Id));
+
+        Assert.Equal(new[] { "盘点计划:【yearly】对应库房【Field store】任务", "盘点计划:【yearly】对应库房【Main store】任务" },
+            (await JobsOfAsync(plan.Id)).Select(x => x.Title).OrderBy(x => x));
     }
 }

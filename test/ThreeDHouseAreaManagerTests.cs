@@ -1,5 +1,6 @@
 using Jalrinix.SparePartManagement.StoreRoomAreas;
 using Jalrinix.SparePartManagement.ThreeDHouse;
+using Volo.Abp.Domain.Repositories;
 using Xunit;
 
 namespace Jalrinix.SparePartManagement.Tests;
@@ -61,5 +62,27 @@ public class ThreeDHouseAreaManagerTests : SparePartManagementTestBase
         await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout());
 
         Assert.Equal("003", await manager.GetNextNoAsync());
+    }
+
+    [Fact]
+    public async Task Aisles_and_racks_deleted_through_their_own_repositories_leave_the_layout_and_their_areas()
+    {
+        var area = await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout());
+        var aisles = GetRequiredService<IRepository<ThreeDHouseStore, Guid>>();
+        var racks = GetRequiredService<IRepository<ThreeDHouseGroup, Guid>>();
+        var aisle = await aisles.InsertAsync(new ThreeDHouseStore(Guid.NewGuid(), area.Id, "A3", area.No, "aisle A3", 1, 1, 1, 0, 0, 0, 0));
+        var rack = await racks.InsertAsync(new ThreeDHouseGroup(Guid.NewGuid(), area.Stores.First().Id, "A1-G2", "A1", area.No, "group A1-G2", 0, 0, 0, 1, 1, 1, 1, 1, 1));
+        var manager = GetRequiredService<IThreeDHouseAreaManager>();
+        await manager.UpdateToStoreRoomAsync(area.Id);
+
+        await aisles.DeleteAsync(aisle.Id);
+        await racks.DeleteAsync(rack.Id);
+        var layout = await manager.UpdateToStoreRoomAsync(area.Id);
+
+        Assert.Equal(new[] { "A1", "A2" }, layout.Stores.Select(x => x.No).OrderBy(x => x));
+        Assert.Equal("A1-G", Assert.Single(layout.Stores.Single(x => x.No == "A1").Groups).No);
+        var codes = (await GetRequiredService<IStoreRoomAreaRepository>().GetListByRoomIdAsync(area.StoreRoomId!.Value)).Select(x => x.AreaCode);
+        Assert.DoesNotContain("A3", codes);
+        Assert.DoesNotContain("A1-G2", codes);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Dynamic.Core;
+using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalrinix.SparePartManagement.StoreChecks;
@@ -30,13 +31,30 @@ namespace Jalrinix.SparePartManagement.MemoryDb
                 .OrderBy(string.IsNullOrWhiteSpace(sorting) ? DefaultSorting : sorting)
                 .PageBy(skipCount, maxResultCount)
                 .ToList();
-            if (includeDetails)
+            return includeDetails ? IncludeDetails(plans) : plans;
+        }
+
+        public override async Task<StoreCheckPlan> FindAsync(Guid id, bool includeDetails = true, CancellationToken cancellationToken = default)
+        {
+            var plan = await base.FindAsync(id, includeDetails, cancellationToken);
+            return includeDetails && plan != null ? IncludeDetails(new List<StoreCheckPlan> { plan })[0] : plan;
+        }
+
+        public override async Task<StoreCheckPlan> FindAsync(Expression<Func<StoreCheckPlan, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default)
+        {
+            var plan = await base.FindAsync(predicate, includeDetails, cancellationToken);
+            return includeDetails && plan != null ? IncludeDetails(new List<StoreCheckPlan> { plan })[0] : plan;
+        }
+
+        /// <summary>
+        /// Fills each plan item's Room the way loading the navigation would.
+        /// </summary>
+        protected virtual List<StoreCheckPlan> IncludeDetails(List<StoreCheckPlan> plans)
+        {
+            var rooms = Query<StoreRoom>().ToDictionary(e => e.Id);
+            foreach (var item in plans.SelectMany(e => e.Items))
             {
-                var rooms = Query<StoreRoom>().ToDictionary(e => e.Id);
-                foreach (var item in plans.SelectMany(e => e.Items))
-                {
-                    item.Room = rooms.GetValueOrDefault(item.RoomId);
-                }
+                item.Room = rooms.GetValueOrDefault(item.RoomId);
             }
 
             return plans;

@@ -70,15 +70,16 @@ namespace Jalrinix.SparePartManagement.Scrap
             {
                 // Applying the result first means FlowStatus below reflects this audit, not the
                 // previous state.
+                var previousStatus = entity.FlowStatus;
                 entity.Audit(result);
                 entity.AuditedUserId = AuditedUserId;
                 // Saved immediately so the store forms created next see the updated status.
                 await _repository.UpdateAsync(entity, true).ConfigureAwait(false);
-                if (entity.FlowStatus == FlowStatus.Pass)
+                if (previousStatus != FlowStatus.Pass && entity.FlowStatus == FlowStatus.Pass)
                 {
                     Logger.LogInformation("报废审核成功");
-                    // Forms are generated only on Pass; NotPass or an unchanged status just
-                    // persists the audit.
+                    // Forms are generated only when this audit turns the scrap into Pass; NotPass
+                    // or an unchanged status just persists the audit.
                     await CreateScrapStoreForm(entity.Id).ConfigureAwait(false);
                 }
             }

@@ -220,11 +220,11 @@ namespace Jalrinix.SparePartManagement.StoreCheckForms
                 for (var i = 0; i < count; i++)
                 {
                     var skipCount = i * baseCount;
-                    // The returned copy becomes the template for the next loop pass; since Copy
-                    // drops items, only the first form receives the template's items.
-                    storeCheckForm = await CreateCheckFormByRoom(batchs[i], storeCheckForm, roomId, baseCount, skipCount)
+                    // Later passes get a header copy of the template; since Copy drops items, only
+                    // the first form receives the template's items.
+                    var entity = await CreateCheckFormByRoom(batchs[i], i == 0 ? storeCheckForm : storeCheckForm.Copy(GuidGenerator.Create()), roomId, baseCount, skipCount)
                         .ConfigureAwait(false);
-                    entities.Add(storeCheckForm);
+                    entities.Add(entity);
                 }
             }
             else

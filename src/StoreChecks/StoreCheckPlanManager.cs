@@ -94,7 +94,7 @@ namespace Jalrinix.SparePartManagement.StoreChecks
             {
                 foreach (var item in storeCheckPlan.Items)
                 {
-                    // Room may not be loaded, in which case the title gets an empty room name.
+                    // The plan is loaded with details, so each item's Room names the job's room.
                     var title = StoreCheckJobHelper.GenerateTitle(storeCheckPlan.Name, item.Room?.Name);
                     await _storeCheckJobManager.CreateAsync(storeCheckPlan.Id, item.RoomId, storeCheckPlan.DateBegin, storeCheckPlan.GetEndTime(), title, storeCheckPlan.TenantId);
                 }
@@ -173,7 +173,10 @@ namespace Jalrinix.SparePartManagement.StoreChecks
         {
             var entity = await _storeCheckPlanRepository.GetAsync(id);
             entity.SetStatus(StoreCheckPlanStatus.Stop);
-            await _storeCheckJobManager.CancelByPlanAsync(id);
+            if (cancellAllJob)
+            {
+                await _storeCheckJobManager.CancelByPlanAsync(id);
+            }
             await _storeCheckPlanRepository.UpdateAsync(entity);
         }
     }

@@ -26,14 +26,9 @@ namespace Jalrinix.SparePartManagement.MemoryDb
                 .ToList();
         }
 
-        public override async Task<ProductSku> FindAsync(Guid id, bool includeDetails = true, CancellationToken cancellationToken = default)
+        protected override ProductSku IncludeDetails(ProductSku entity)
         {
-            var entity = await base.FindAsync(id, includeDetails, cancellationToken);
-            if (entity != null && includeDetails)
-            {
-                FillDetails(new[] { entity });
-            }
-
+            FillDetails(new[] { entity });
             return entity;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Dynamic.Core;
-using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalrinix.SparePartManagement.StoreChecks;
@@ -34,17 +33,7 @@ namespace Jalrinix.SparePartManagement.MemoryDb
             return includeDetails ? IncludeDetails(plans) : plans;
         }
 
-        public override async Task<StoreCheckPlan> FindAsync(Guid id, bool includeDetails = true, CancellationToken cancellationToken = default)
-        {
-            var plan = await base.FindAsync(id, includeDetails, cancellationToken);
-            return includeDetails && plan != null ? IncludeDetails(new List<StoreCheckPlan> { plan })[0] : plan;
-        }
-
-        public override async Task<StoreCheckPlan> FindAsync(Expression<Func<StoreCheckPlan, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default)
-        {
-            var plan = await base.FindAsync(predicate, includeDetails, cancellationToken);
-            return includeDetails && plan != null ? IncludeDetails(new List<StoreCheckPlan> { plan })[0] : plan;
-        }
+        protected override StoreCheckPlan IncludeDetails(StoreCheckPlan plan) => IncludeDetails(new List<StoreCheckPlan> { plan })[0];
 
         /// <summary>
         /// Fills each plan item's Room the way loading the navigation would.

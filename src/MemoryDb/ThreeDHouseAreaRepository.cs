@@ -19,14 +19,7 @@ namespace Jalrinix.SparePartManagement.MemoryDb
             bool includeDetails = true,
             CancellationToken cancellationToken = default)
         {
-            var area = (await GetQueryableAsync()).FirstOrDefault(e => e.No == no);
-            return includeDetails && area != null ? IncludeDetails(area) : area;
-        }
-
-        public override async Task<ThreeDHouseArea> FindAsync(Guid id, bool includeDetails = true, CancellationToken cancellationToken = default)
-        {
-            var area = await base.FindAsync(id, includeDetails, cancellationToken);
-            return includeDetails && area != null ? IncludeDetails(area) : area;
+            return WithDetails((await GetQueryableAsync()).FirstOrDefault(e => e.No == no), includeDetails);
         }
 
         /// <summary>
@@ -35,7 +28,7 @@ namespace Jalrinix.SparePartManagement.MemoryDb
         /// are added to the collections, and those deleted since are left out, the way loading the
         /// navigations would.
         /// </summary>
-        protected virtual ThreeDHouseArea IncludeDetails(ThreeDHouseArea area)
+        protected override ThreeDHouseArea IncludeDetails(ThreeDHouseArea area)
         {
             var deletedStoreIds = GetDeletedIds<ThreeDHouseStore>();
             foreach (var store in area.Stores.Where(s => deletedStoreIds.Contains(s.Id)).ToList())

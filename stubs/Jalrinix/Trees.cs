@@ -36,7 +36,7 @@ namespace Jalrinix.Abp.Trees
     {
         public override async Task<T> InsertAsync(T entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            await PlaceAsync(entity, cancellationToken);
+            Place(entity, await FindParentAsync(entity, cancellationToken));
             return await base.InsertAsync(entity, autoSave, cancellationToken);
         }
 
@@ -46,13 +46,13 @@ namespace Jalrinix.Abp.Trees
         /// </summary>
         public override async Task<T> UpdateAsync(T entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            var parent = entity.ParentId.HasValue ? await FindAsync(entity.ParentId.Value, cancellationToken: cancellationToken) : null;
+            var parent = await FindParentAsync(entity, cancellationToken);
             var placedUnder = entity.Code?.Contains('.') == true ? entity.Code[..entity.Code.LastIndexOf('.')] : null;
             if (entity.Code != null && placedUnder != parent?.Code)
             {
                 var (oldCode, oldLevel) = (entity.Code, entity.Level);
-                var descendants = Query<T>().Where(x => x.Id != entity.Id && x.Code != null && x.Code.StartsWith(oldCode + ".")).ToList();
-                await PlaceAsync(entity, cancellationToken);
+                var descendants = Query<T>().Where(x => x.Code != null && x.Code.StartsWith(oldCode + ".")).ToList();
+                Place(entity, parent);
                 foreach (var node in descendants)
                 {
                     node.Code = entity.Code + node.Code[oldCode.Length..];
@@ -64,9 +64,11 @@ namespace Jalrinix.Abp.Trees
             return await base.UpdateAsync(entity, autoSave, cancellationToken);
         }
 
-        private async Task PlaceAsync(T entity, CancellationToken cancellationToken)
+        private async Task<T> FindParentAsync(T entity, CancellationToken cancellationToken) =>
+            entity.ParentId.HasValue ? await FindAsync(entity.ParentId.Value, cancellationToken: cancellationToken) : null;
+
+        private void Place(T entity, T parent)
         {
-            var parent = entity.ParentId.HasValue ? await FindAsync(entity.ParentId.Value, cancellationToken: cancellationToken) : null;
             var siblings = Query<T>().Where(x => x.ParentId == entity.ParentId && x.Id != entity.Id).Select(x => x.Code).ToList();
             var last = siblings.Select(c => int.TryParse(c?.Split('.').Last(), out var n) ? n : 0).DefaultIfEmpty(0).Max();
             var code = (last + 1).ToString("D5");

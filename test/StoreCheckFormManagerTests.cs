@@ -93,6 +93,10 @@ public class StoreCheckFormManagerTests : SparePartManagementTestBase
         Assert.Equal((job.DateBegin, job.DateEnd), (form.CheckBegin!.Value, form.CheckEnd!.Value));
         Assert.Equal(new[] { 0, 1 }, form.Products.Select(x => x.Sort).OrderBy(x => x));
         Assert.Equal(StoreCheckJobStatus.已提交, await JobStatusAsync(job.Id));
+
+        job.TenantId = Guid.NewGuid();
+        await WithUnitOfWorkAsync(async () => form = await Forms.CreateByJobAsync(job));
+        Assert.Equal(job.TenantId, form.TenantId);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using Jalrinix.SparePartManagement.CodeGenerators;
+using Jalrinix.SparePartManagement.Products;
 using Jalrinix.SparePartManagement.StoreForms;
 using Jalrinix.SparePartManagement.StoreRooms;
 using Volo.Abp;
@@ -30,16 +31,21 @@ public class StoreRoomTests : SparePartManagementTestBase
     }
 
     [Fact]
-    public async Task Room_and_spare_part_codes_number_on_from_the_stored_rows()
+    public async Task Room_and_spare_part_codes_follow_the_highest_stored_code_after_a_delete()
     {
         var roomCodes = GetRequiredService<IStoreRoomCodeGenerator>();
         var codes = GetRequiredService<ICodeGenerator>();
         Assert.Equal(("S01", "S01", "P00001"), (await roomCodes.GenerateAsync(), await codes.GenerateStoreRoomCodeAsync(), await codes.GenerateSparePartCodeAsync()));
 
-        await CreateRoomAsync();
-        await CreateProductAsync();
+        var (first, _) = await CreateRoomAsync("S01");
+        await CreateRoomAsync("S02");
+        var products = GetRequiredService<IProductRepository>();
+        var part = await products.InsertAsync(new Product(Guid.NewGuid(), "bearing", "P00001"));
+        await products.InsertAsync(new Product(Guid.NewGuid(), "seal", "P00002"));
+        await GetRequiredService<IStoreRoomRepository>().DeleteAsync(first.Id);
+        await products.DeleteAsync(part.Id);
 
-        Assert.Equal(("S02", "S02", "P00002"), (await roomCodes.GenerateAsync(), await codes.GenerateStoreRoomCodeAsync(), await codes.GenerateSparePartCodeAsync()));
+        Assert.Equal(("S03", "S03", "P00003"), (await roomCodes.GenerateAsync(), await codes.GenerateStoreRoomCodeAsync(), await codes.GenerateSparePartCodeAsync()));
     }
 
     [Fact]

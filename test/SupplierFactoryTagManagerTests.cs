@@ -16,6 +16,7 @@ public class SupplierFactoryTagManagerTests : SparePartManagementTestBase
         Assert.Equal(acme.Id, (await manager.CreareIfNotContainesAsync("Acme")).Id);
         Assert.NotEqual(acme.Id, (await manager.CreareIfNotContainesAsync("acme")).Id);
         await manager.UpdateAsync(acme.Id, "Acme Ltd", tel: "555-2");
+        Assert.Null(await manager.UpdateAsync(Guid.NewGuid(), "Nobody"));
 
         var repository = GetRequiredService<ISupplierRepository>();
         var stored = await repository.GetAsync(acme.Id);
@@ -32,6 +33,7 @@ public class SupplierFactoryTagManagerTests : SparePartManagementTestBase
         Assert.Equal(acme.Id, (await manager.CreateIfNotContainesAsync("Acme")).Id);
         Assert.NotEqual(acme.Id, (await manager.CreateIfNotContainesAsync("Acme ")).Id);
         await manager.UpdateAsync(acme.Id, "Acme Works", address: "Mill Lane");
+        await Assert.ThrowsAsync<Volo.Abp.Domain.Entities.EntityNotFoundException>(() => manager.UpdateAsync(Guid.NewGuid(), "Nobody"));
 
         var repository = GetRequiredService<IProductFactoryRepository>();
         var stored = await repository.GetAsync(acme.Id);
@@ -46,6 +48,7 @@ public class SupplierFactoryTagManagerTests : SparePartManagementTestBase
         var tag = await manager.CreateAsync(3, "pump");
 
         await manager.UpdateAsync(tag.Id, 4, "pumps");
+        Assert.Null(await manager.UpdateAsync(Guid.NewGuid(), 1, "valves"));
 
         var stored = Assert.Single(await GetRequiredService<ITagRepository>().GetQueryableAsync());
         Assert.Equal((tag.Id, 4, "pumps"), (stored.Id, stored.UsageCount, stored.Name));

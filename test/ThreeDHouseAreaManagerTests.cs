@@ -8,9 +8,9 @@ namespace Jalrinix.SparePartManagement.Tests;
 public class ThreeDHouseAreaManagerTests : SparePartManagementTestBase
 {
     /// <summary>Two aisles (A1, A2), each with one group holding two bins.</summary>
-    private static ThreeDHouseArea CreateLayout()
+    private static ThreeDHouseArea CreateLayout(string no = "001")
     {
-        var area = new ThreeDHouseArea(Guid.NewGuid(), "001", "hall", 10, 10, 0, 0, "hall", 12, "#000", 0, 0);
+        var area = new ThreeDHouseArea(Guid.NewGuid(), no, "hall", 10, 10, 0, 0, "hall", 12, "#000", 0, 0);
         foreach (var aisle in new[] { "A1", "A2" })
         {
             var store = new ThreeDHouseStore(Guid.NewGuid(), area.Id, aisle, area.No, $"aisle {aisle}", 1, 1, 1, 0, 0, 0, 0);
@@ -53,13 +53,14 @@ public class ThreeDHouseAreaManagerTests : SparePartManagementTestBase
     }
 
     [Fact]
-    public async Task The_next_number_is_the_area_count_plus_one_padded_to_three_digits()
+    public async Task The_next_number_follows_the_highest_area_number_padded_to_three_digits()
     {
         var manager = GetRequiredService<IThreeDHouseAreaManager>();
         Assert.Equal("001", await manager.GetNextNoAsync());
 
-        await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout());
-        await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout());
+        var first = await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout("001"));
+        await GetRequiredService<IThreeDHouseAreaRepository>().InsertAsync(CreateLayout("002"));
+        await GetRequiredService<IThreeDHouseAreaRepository>().DeleteAsync(first.Id);
 
         Assert.Equal("003", await manager.GetNextNoAsync());
     }

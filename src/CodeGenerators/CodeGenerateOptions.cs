@@ -31,7 +31,7 @@ namespace Jalrinix.SparePartManagement.CodeGenerators
         public int SparePartCodeLength { get; set; } = 5;
     }
     /// <summary>
-    /// Builds codes as prefix plus one more than the current row count, zero padded.
+    /// Builds codes as prefix plus one more than the highest number in use, zero padded.
     /// </summary>
     public class DefaultCodeGenerator : ICodeGenerator
     {
@@ -51,16 +51,15 @@ namespace Jalrinix.SparePartManagement.CodeGenerators
 
         public async Task<string> GenerateStoreRoomCodeAsync()
         {
-            var count = await _storeRoomRepository.GetCountAsync().ConfigureAwait(false);
-            // With 7 rooms and length 2 this gives "S08"; with 120 rooms it gives "S121".
-            return Options.RoomCodePrdfix + (count + 1).ToString().PadLeft(Options.RoomCodeLength, '0');
+            var lastNumber = CodeNumbers.GetLast((await _storeRoomRepository.GetQueryableAsync().ConfigureAwait(false)).Select(x => x.Code), Options.RoomCodePrdfix);
+            // With "S07" the highest and length 2 this gives "S08"; after "S120" it gives "S121".
+            return Options.RoomCodePrdfix + (lastNumber + 1).ToString().PadLeft(Options.RoomCodeLength, '0');
         }
         public async Task<string> GenerateSparePartCodeAsync()
         {
-            var count = await _productRepository.GetCountAsync().ConfigureAwait(false);
-            // The count comes from the table, so two calls before an insert return the same code,
-            // and a delete can cause a code to repeat.
-            return Options.SparePartCodePrdfix + (count + 1).ToString().PadLeft(Options.SparePartCodeLength, '0');
+            var lastNumber = CodeNumbers.GetLast((await _productRepository.GetQueryableAsync().ConfigureAwait(false)).Select(x => x.ProductCode), Options.SparePartCodePrdfix);
+            // The number comes from the table, so two calls before an insert return the same code.
+            return Options.SparePartCodePrdfix + (lastNumber + 1).ToString().PadLeft(Options.SparePartCodeLength, '0');
         }
     }
 }

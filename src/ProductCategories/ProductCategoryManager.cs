@@ -98,7 +98,8 @@ namespace Jalrinix.SparePartManagement.ProductCategories
             // except isMustReturned, which keeps its value when null.
             var queryable = (await _productCategoryRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.Id == id);
 
-            var productCategory = await AsyncExecuter.FirstOrDefaultAsync(queryable).ConfigureAwait(false);
+            var productCategory = await AsyncExecuter.FirstOrDefaultAsync(queryable).ConfigureAwait(false)
+                ?? throw new EntityNotFoundException(typeof(ProductCategory), id);
             productCategory.ParentId = parentId;
             productCategory.Name = name;
             productCategory.Description = description;

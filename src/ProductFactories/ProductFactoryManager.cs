@@ -65,7 +65,8 @@ namespace Jalrinix.SparePartManagement.ProductFactories
         {
             var queryable = (await _productFactoryRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.Id == id);
 
-            var productFactory = await AsyncExecuter.FirstOrDefaultAsync(queryable).ConfigureAwait(false);
+            var productFactory = await AsyncExecuter.FirstOrDefaultAsync(queryable).ConfigureAwait(false)
+                ?? throw new EntityNotFoundException(typeof(ProductFactory), id);
 
             // Every field is overwritten, so an argument left at its null default clears the
             // stored value.

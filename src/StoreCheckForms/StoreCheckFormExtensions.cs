@@ -5,7 +5,7 @@ namespace Jalrinix.SparePartManagement.StoreCheckForms
     public static class StoreCheckFormExtensions
     {
         /// <summary>
-        /// Copies header fields only: items, users, products, batch, tenant and process instance
+        /// Copies header fields and tenant only: items, users, products, batch and process instance
         /// are left out, and the copy always starts as 待提交. RoomId must have a value or .Value
         /// throws.
         /// </summary>
@@ -24,7 +24,10 @@ namespace Jalrinix.SparePartManagement.StoreCheckForms
                 form.Remark,
                 form.Title,
                 form.CheckBegin,
-                form.CheckEnd);
+                form.CheckEnd)
+            {
+                TenantId = form.TenantId
+            };
         }
 
     }

@@ -175,7 +175,7 @@ namespace Jalrinix.SparePartManagement.StoreCheckForms
                 $"自动创建盘点单【{Clock.Now:yyyy-MM-dd HH:mm}】",
                 job.DateBegin,
                 job.DateEnd);
-            // Copy does not carry TenantId, so forms built from this template do not inherit it.
+            // Copy carries TenantId, so the forms built from this template get the job's tenant.
             storeCheckForm.TenantId = job.TenantId;
             var entities = await CreateCheckFormsByRoomAsync(job.RoomId, storeCheckForm).ConfigureAwait(false);
             // With splitting enabled, only the first of several forms is returned to the caller.

@@ -73,8 +73,8 @@ namespace Jalrinix.SparePartManagement.StoreChecks
                 }
             }
 
-            // roomIds must not be null, because ForEach is called on it directly.
-            roomIds.ForEach(x =>
+            // A null roomIds binds no rooms.
+            roomIds?.ForEach(x =>
             {
                 storeCheckPlan.AddItem(x);
             });
@@ -123,6 +123,18 @@ namespace Jalrinix.SparePartManagement.StoreChecks
             {
                 throw new BusinessException("SparePartManagement:00008").WithData("PlanName", storeCheckPlan.Name);
             }
+            // A periodic plan takes the same checks as on creation, before any field changes.
+            if (planType == StoreCheckPlanType.OnTime)
+            {
+                if (periodDay <= 0 && periodHour <= 0)
+                {
+                    throw new BusinessException("SparePartManagement:00004");
+                }
+                if (cron.IsNullOrEmpty())
+                {
+                    throw new BusinessException("SparePartManagement:00003");
+                }
+            }
 
             storeCheckPlan.Name = name;
             storeCheckPlan.Cron = cron;
@@ -140,7 +152,8 @@ namespace Jalrinix.SparePartManagement.StoreChecks
             storeCheckPlan.SetStatus(StoreCheckPlanStatus.Pendding);
             storeCheckPlan.SetConcurrencyStampIfNotNull(concurrencyStamp);
             // Rooms that are no longer listed are removed first, then the new ones are added.
-            // AddItem skips rooms that are already bound.
+            // AddItem skips rooms that are already bound. A null roomIds keeps the bound rooms.
+            roomIds ??= storeCheckPlan.Items.Select(x => x.RoomId).ToList();
             storeCheckPlan.Items.RemoveAll(x => !roomIds.Contains(x.RoomId));
             roomIds.ForEach(x =>
             {

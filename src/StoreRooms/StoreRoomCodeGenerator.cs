@@ -1,3 +1,4 @@
+using Jalrinix.SparePartManagement.CodeGenerators;
 using Microsoft.Extensions.Options;
 using System.Threading.Tasks;
 using Volo.Abp.DependencyInjection;
@@ -20,11 +21,11 @@ namespace Jalrinix.SparePartManagement.StoreRooms
 
         public async Task<string> GenerateAsync()
         {
-            // The number is the current storeroom count plus one.
-            var roomCount = await _storeRoomRepository.GetCountAsync().ConfigureAwait(false);
-            // With the defaults and 4 rooms, this gives "S05". PadLeft never truncates, so 99
-            // rooms gives "S100".
-            return Options.RoomCodePrdfix + (roomCount + 1).ToString().PadLeft(Options.RoomCodeLength, '0');
+            // The number is the highest storeroom code number plus one.
+            var lastNumber = CodeNumbers.GetLast((await _storeRoomRepository.GetQueryableAsync().ConfigureAwait(false)).Select(x => x.Code), Options.RoomCodePrdfix);
+            // With the defaults and "S04" the highest, this gives "S05". PadLeft never truncates,
+            // so after "S99" it gives "S100".
+            return Options.RoomCodePrdfix + (lastNumber + 1).ToString().PadLeft(Options.RoomCodeLength, '0');
         }
     }
 }

@@ -54,6 +54,10 @@ namespace Jalrinix.SparePartManagement.Suppliers
         {
             var query = (await _supplierRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.Id == id);
             Supplier supplier = await AsyncExecuter.FirstOrDefaultAsync(query).ConfigureAwait(false);
+            if (supplier == null)
+            {
+                return null;
+            }
             supplier.SupplierName = supplierName;
             supplier.SupplierCode = supplierCode;
             supplier.SupplierAddress = supplierAddress;

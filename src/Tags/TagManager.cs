@@ -31,6 +31,10 @@ namespace Jalrinix.SparePartManagement.Tags
         {
             var query = (await _tagRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.Id == id);
             var tag = await AsyncExecuter.FirstOrDefaultAsync(query).ConfigureAwait(false);
+            if (tag == null)
+            {
+                return null;
+            }
             tag.UsageCount = usageCount;
             tag.Name = name;
 

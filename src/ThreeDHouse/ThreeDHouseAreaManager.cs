@@ -1,3 +1,4 @@
+using Jalrinix.SparePartManagement.CodeGenerators;
 using Jalrinix.SparePartManagement.ProductCategories;
 using Jalrinix.SparePartManagement.StoreRoomAreas;
 using Jalrinix.SparePartManagement.StoreRooms;
@@ -37,13 +38,13 @@ namespace Jalrinix.SparePartManagement.ThreeDHouse
         }
 
         /// <summary>
-        /// Numbers from the current area count plus one, padded to three digits: 41 areas gives
-        /// "042", and 999 areas gives "1000" unpadded.
+        /// Numbers from the highest area number plus one, padded to three digits: "041" gives
+        /// "042", and "999" gives "1000" unpadded.
         /// </summary>
         public async Task<string> GetNextNoAsync()
         {
-            long totalCount = await _areaRepository.GetCountAsync().ConfigureAwait(false);
-            return ((totalCount + 1).ToString() ?? "").PadLeft(3, '0');
+            long lastNo = CodeNumbers.GetLast((await _areaRepository.GetQueryableAsync().ConfigureAwait(false)).Select(x => x.No), "");
+            return ((lastNo + 1).ToString() ?? "").PadLeft(3, '0');
         }
 
         /// <summary>

@@ -28,6 +28,8 @@ public class ProductSkuManagerTests : SparePartManagementTestBase
         Assert.Equal((sku.Id, 15m, 18m), (byId.Sku.Id, byId.BeforeNum, byId.Sku.Num));
         var undated = await Manager.InStoreAsync(null, product.Id, room.Id, 2, Guid.NewGuid(), Guid.NewGuid(), null, shelf.Id);
         Assert.NotEqual(sku.Id, undated.Sku.Id);
+        var given = await Manager.InStoreAsync(sku.Id, product.Id, room.Id, 1, Guid.NewGuid(), Guid.NewGuid(), null, shelf.Id);
+        Assert.Equal((sku.Id, 18m), (given.Sku.Id, given.BeforeNum));
 
         var error = await Assert.ThrowsAsync<BusinessException>(() =>
             Manager.InStoreAsync(null, product.Id, room.Id, 1, Guid.NewGuid(), Guid.NewGuid()));
@@ -40,10 +42,10 @@ public class ProductSkuManagerTests : SparePartManagementTestBase
         var (room, shelf) = await CreateRoomAsync();
         var product = await CreateProductAsync();
         StoreFormItem Line(decimal num, Guid? shelfId = null, Guid? skuId = null) =>
-            new(Guid.NewGuid(), Guid.NewGuid(), product.Id, room.Id, num, productSkuId: skuId, shelfId: shelfId) { UnitPrice = 2.5m };
+            new(Guid.NewGuid(), Guid.NewGuid(), product.Id, room.Id, num, productSkuId: skuId, shelfId: shelfId) { UnitPrice = 2.5m, Weight = 1.5f };
 
         var (sku, _) = await Manager.InStoreAsync(Line(4, shelf.Id));
-        Assert.Equal((4m, 2.5m), (sku.Num, sku.UnitPrice));
+        Assert.Equal((4m, 2.5m, 1.5f), (sku.Num, sku.UnitPrice, sku.Weight));
         var byShelf = await Manager.InStoreAsync(Line(6, shelf.Id));
         Assert.Equal((sku.Id, 4m, 10m), (byShelf.Sku.Id, byShelf.BeforeNum, byShelf.Sku.Num));
         var bySku = await Manager.InStoreAsync(Line(1, skuId: sku.Id));

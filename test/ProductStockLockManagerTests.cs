@@ -28,7 +28,7 @@ public class ProductStockLockManagerTests : SparePartManagementTestBase
         Guid pump = Guid.NewGuid(), form = Guid.NewGuid();
         Assert.NotNull(await manager.LockAsync(pump, form, 3));
 
-        Assert.Null(await manager.LockAsync(pump, form, 5));
+        await Assert.ThrowsAsync<Volo.Abp.AbpException>(() => manager.LockAsync(pump, form, 5));
         await manager.UnlockAsync(pump, form);
 
         Assert.Equal(0m, await GetRequiredService<IProductStockLockRepository>().SumAsync(pump));

@@ -35,11 +35,12 @@ public class ProductStockManagerTests : SparePartManagementTestBase
         Assert.Equal((10m, 7m, 3m), Counts(await Manager.LockAsync(product, 3)));
         Assert.Equal((10m, 8m, 2m), Counts(await Manager.ReleaseAsync(product, 1)));
         Assert.Equal((6m, 4m, 2m), Counts(await Manager.SubtractAsync(product, 4)));
-        Assert.Equal((9m, 9m, 2m), Counts(await Manager.CheckAsync(product, 9)));
+        await Assert.ThrowsAsync<Exception>(() => Manager.SubtractAsync(product, 5));
+        Assert.Equal((9m, 7m, 2m), Counts(await Manager.CheckAsync(product, 9)));
         Assert.Equal((4m, 4m, 0m), Counts(await Manager.CheckAsync(uncounted, 4)));
 
         var stocks = GetRequiredService<IProductStockRepository>();
-        Assert.Equal((9m, 9m, 2m), Counts(await stocks.FindByProductIdAsync(product)));
+        Assert.Equal((9m, 7m, 2m), Counts(await stocks.FindByProductIdAsync(product)));
         Assert.Equal((4m, 4m, 0m), Counts(await stocks.FindByProductIdAsync(uncounted)));
     }
 

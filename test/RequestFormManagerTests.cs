@@ -128,10 +128,12 @@ public class RequestFormManagerTests : SparePartManagementTestBase
     }
 
     [Fact]
-    public async Task A_form_with_a_business_key_is_linked_to_its_business_once_and_one_without_is_not()
+    public async Task A_form_with_a_business_key_is_linked_to_its_business_once_and_one_without_or_deleted_is_not()
     {
         var forms = GetRequiredService<IRequestFormRepository>();
-        await InsertFormAsync();
+        var deleted = await InsertFormAsync();
+        deleted.LinkBusiness(RequestFormBusinessType.WorkOrder, "WO-8");
+        await forms.DeleteAsync(deleted);
         var linked = new RequestForm(Guid.NewGuid(), "for WO-7", Guid.NewGuid(), DateTime.Now, "user", RequestFormState.Ready, RequestFormType.Take) { Batch = "R7" };
         linked.LinkBusiness(RequestFormBusinessType.WorkOrder, "WO-7", "pump repair");
 

@@ -154,9 +154,10 @@ public class StoreFormManagerTests : SparePartManagementTestBase
         var (room, shelf) = await CreateRoomAsync();
         room.Position = "hall 1";
         await GetRequiredService<IStoreRoomRepository>().UpdateAsync(room);
-        var product = await CreateProductAsync();
+        var (product, other) = (await CreateProductAsync(), await CreateProductAsync("seal"));
         var receipt = NewForm(StoreFormType.InStore);
         var line = Line(receipt, product.Id, room.Id, 2, shelf.Id, assetCodes: "A1,A2");
+        var otherLine = Line(receipt, other.Id, room.Id, 1, shelf.Id);
         await SaveAsync(receipt);
         var issue = NewForm(StoreFormType.Take);
         Line(issue, product.Id, room.Id, 1, skuId: line.ProductSkuId, assetCodes: "A1");
@@ -166,23 +167,35 @@ public class StoreFormManagerTests : SparePartManagementTestBase
         Assert.Equal(new[] { ("ProductInStoreEto", "A1@hall 1,A2@hall 1"), ("ProductOutStoreEto", "A1@hall 1") },
             _assetEvents.Select(x => (x.GetType().Name, string.Join(",", x.Assets.Select(a => $"{a.Code}@{a.Position}")))));
         Assert.Equal("A2", (await GetRequiredService<IProductSkuRepository>().GetAsync(line.ProductSkuId!.Value)).AssetCodes);
+
+        var check = NewForm(StoreFormType.Check);
+        Line(check, product.Id, room.Id, 1, skuId: line.ProductSkuId, numBefore: 2, assetCodes: "A2");
+        Line(check, other.Id, room.Id, 2, skuId: otherLine.ProductSkuId, numBefore: 1, assetCodes: "A4");
+        await SaveAsync(check);
+        Assert.Equal(new[] { ("ProductInStoreEto", "A4@hall 1"), ("ProductOutStoreEto", "A2@hall 1") },
+            _assetEvents.Skip(2).Select(x => (x.GetType().Name, string.Join(",", x.Assets.Select(a => $"{a.Code}@{a.Position}")))));
     }
 
     [Fact]
-    public async Task Cancel_reverses_a_transfer_or_repair_form_and_invalidates_its_ledger_lines()
+    public async Task Cancel_reverses_a_transfer_or_repair_form_its_request_form_and_invalidates_its_ledger_lines()
     {
         var (room, shelf) = await CreateRoomAsync();
         var product = await CreateProductAsync();
         var receipt = NewForm(StoreFormType.转储入库);
         var line = Line(receipt, product.Id, room.Id, 10, shelf.Id);
         await SaveAsync(receipt);
-        var issue = NewForm(StoreFormType.维修出库);
+        var request = new RequestForm(Guid.NewGuid(), "repair", Guid.NewGuid(), DateTime.Now, "user", RequestFormState.Completed, RequestFormType.Take);
+        request.Items.Add(new RequestFormItem(Guid.NewGuid(), product.Id, request.Id, null, null, null, null, 4).AddCompletedNum(4).UpdateStatusByCompletedNum());
+        await GetRequiredService<IRequestFormRepository>().InsertAsync(request);
+        var issue = NewForm(StoreFormType.维修出库, request.Id);
         Line(issue, product.Id, room.Id, 4, skuId: line.ProductSkuId);
         await SaveAsync(issue);
         var user = Guid.NewGuid();
 
         await WithUnitOfWorkAsync(() => Manager.CancelAsync(issue.Id, user));
         Assert.Equal(10, await SkuNumAsync(line.ProductSkuId));
+        var reopened = await GetRequiredService<IRequestFormRepository>().GetAsync(request.Id);
+        Assert.Equal((0m, RequestFormItemStatus.None, RequestFormState.Reviewed), (reopened.Items.Single().CompletedNum, reopened.Items.Single().Status, reopened.State));
         await WithUnitOfWorkAsync(() => Manager.CancelAsync(receipt.Id, user));
         Assert.Equal(0, await SkuNumAsync(line.ProductSkuId));
 

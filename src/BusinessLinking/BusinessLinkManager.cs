@@ -43,7 +43,7 @@ namespace Jalrinix.SparePartManagement.BusinessLinking
             {
                 Logger.LogWarning($"create BusinessLink error!");
                 Logger.LogException(e);
-                return null;
+                throw;
             }
         }
     }

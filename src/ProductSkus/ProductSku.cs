@@ -317,8 +317,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         }
 
         /// <summary>
-        /// This constructor copies the batch attributes from the form item, except Weight, which is
-        /// left null.
+        /// This constructor copies the batch attributes from the form item, Weight included.
         /// </summary>
         public ProductSku(Guid id, Guid? tenantId, StoreFormItem storeformitem)
         {
@@ -339,6 +338,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
             SourceOfWaste = storeformitem.SourceOfWaste;
             Container = storeformitem.Container;
             ContainerCount = storeformitem.ContainerCount;
+            Weight = storeformitem.Weight;
             WhereTheWasteGoes = storeformitem.WhereTheWasteGoes;
         }
         /// <summary>

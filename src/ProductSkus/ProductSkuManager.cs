@@ -229,9 +229,8 @@ namespace Jalrinix.SparePartManagement.ProductSkus
             {
                 entity = await _productSkuRepository.GetAsync(skuId.Value).ConfigureAwait(false);
             }
-            // When a shelf is given, the key lookup overrides any SKU loaded by id, and a lookup
-            // miss creates a new SKU even though skuId was given.
-            if (shelfId.HasValue)
+            // The shelf key lookup runs only when no SKU was loaded by id.
+            if (shelfId.HasValue && entity == null)
             {
                 entity = await FindAsync(productId, roomId, productionDate, shelfId).ConfigureAwait(false);
             }
@@ -275,8 +274,7 @@ namespace Jalrinix.SparePartManagement.ProductSkus
             {
                 entity = await _productSkuRepository.GetAsync(storformitem.ProductSkuId.Value).ConfigureAwait(false);
             }
-            // This overload differs from the one above: the shelf lookup runs only when no SKU was
-            // loaded by id.
+            // As in the overload above, the shelf lookup runs only when no SKU was loaded by id.
             if (storformitem.ShelfId.HasValue&&entity==null)
             {
                 entity = await FindAsync(storformitem.ProductId,

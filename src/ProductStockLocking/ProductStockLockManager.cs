@@ -45,18 +45,17 @@ namespace Jalrinix.SparePartManagement.ProductStockLocking
                 var productStockLock = new ProductStockLock(Guid.NewGuid(), productId, requestFormId, quantity);
 
                 // Saved at once, so an insert failure surfaces inside this try block and is
-                // caught.
+                // logged.
                 var rs = await _productStockLockRepository.InsertAsync(productStockLock, true).ConfigureAwait(false);
                 return rs;
             }
             catch (Exception ex)
             {
-                // Any failure is logged and swallowed, so callers get null instead of an exception
-                // and must check for it.
+                // Any failure is logged and rethrown, so callers never go on without a lock.
                 Logger.LogWarning("锁定库存失败！");
                 Logger.LogException(ex);
+                throw;
             }
-            return null;
         }
 
 
@@ -82,10 +81,10 @@ namespace Jalrinix.SparePartManagement.ProductStockLocking
             }
             catch (Exception ex)
             {
-                // Errors are logged and not rethrown, so callers cannot tell whether the unlock
-                // happened.
+                // Errors are logged and rethrown, so callers know the lock may remain.
                 Logger.LogWarning("解锁库存出错！");
                 Logger.LogException(ex);
+                throw;
             }
         }
     }

@@ -97,12 +97,11 @@ namespace Jalrinix.SparePartManagement.ProductStocks
         /// </summary>
         public void Subtract(decimal quantity)
         {
-            // Only the total is checked, so subtracting more than is available but not more than
-            // the total drives AvailableQuantity below zero; for example total 10, locked 4,
-            // Subtract(8) leaves available -2.
-            if (TotalQuantity < quantity)
+            // The available amount is checked, so locked stock is never taken; for example total
+            // 10, locked 4, Subtract(8) is refused.
+            if (AvailableQuantity < quantity)
             {
-                throw new Exception($"产品库存不足，产品ID：{ProductId}，总库存：{TotalQuantity}，移除数量：{quantity}");
+                throw new Exception($"产品库存不足，产品ID：{ProductId}，可用库存：{AvailableQuantity}，移除数量：{quantity}");
             }
             TotalQuantity -= quantity;
             AvailableQuantity -= quantity;
@@ -113,10 +112,9 @@ namespace Jalrinix.SparePartManagement.ProductStocks
         /// <param name="quantity"></param>
         public void Check(decimal quantity)
         {
-            // LockedQuantity keeps its old value, so after a recount available plus locked can
-            // exceed the total.
+            // LockedQuantity keeps its old value, and available is what the count leaves beside it.
             TotalQuantity = quantity;
-            AvailableQuantity = quantity;
+            AvailableQuantity = quantity - LockedQuantity;
         }
         /// <summary>
         /// 重新计算库存

@@ -27,8 +27,7 @@ namespace Jalrinix.SparePartManagement.Products
         /// <returns></returns>
         public override async System.Threading.Tasks.Task ExecuteAsync(ProductStockCreateJobArgs args)
         {
-            // Errors are logged and swallowed, so the job is not retried and the product may end
-            // up without a stock record.
+            // Errors are logged and rethrown, so the job counts as failed and is retried.
             try
             {
                 // Starts the product with zero stock in every quantity.
@@ -38,6 +37,7 @@ namespace Jalrinix.SparePartManagement.Products
             {
 
                 Logger.LogException(ex);
+                throw;
             }
 
         }

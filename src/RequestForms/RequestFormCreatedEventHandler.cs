@@ -9,8 +9,9 @@ using Volo.Abp.Uow;
 namespace Jalrinix.SparePartManagement.RequestForms
 {
     /// <summary>
-    /// Despite its name, this runs on every entity change of a form (create, update, delete), so a
-    /// link is requested each time a form with a BusinessKey changes.
+    /// Despite its name, this runs when a form is created or updated, so a link is requested each
+    /// time a form with a BusinessKey is saved; the manager links a form and a business once. A
+    /// delete requests none.
     /// </summary>
     public class RequestFormCreatedEventHandler : ILocalEventHandler<EntityChangedEventData<RequestForm>>, ITransientDependency
     {
@@ -27,8 +28,8 @@ namespace Jalrinix.SparePartManagement.RequestForms
         [UnitOfWork]
         public virtual async Task HandleEventAsync(EntityChangedEventData<RequestForm> eventData)
         {
-            // Forms without a business key are never linked.
-            if (!eventData.Entity.BusinessKey.IsNullOrEmpty())
+            // Forms without a business key, and deleted forms, are never linked.
+            if (!eventData.Entity.BusinessKey.IsNullOrEmpty() && eventData is not EntityDeletedEventData<RequestForm>)
             {
                 var createTask = _businessLinkManager.CreateAsync(
                         eventData.Entity.Id.ToString(),

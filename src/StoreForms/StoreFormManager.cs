@@ -163,8 +163,8 @@ namespace Jalrinix.SparePartManagement.StoreForms
                 productSnapshoots.Add(snap);
             }
             // Direction flag: 1 is receiving and 2 is issuing. On a count slip it ends up as the
-            // direction of the last line that was a check-in or check-out, and it then picks both
-            // the snapshot formula and which asset event is published.
+            // direction of the last line that was a check-in or check-out; it picks the snapshot
+            // formula and the asset event of every line that is not itself a check-in or check-out.
             var type = 1;//默认入库
             using (var uow = _unitOfWorkManager.Begin(requiresNew: false))
             {
@@ -262,31 +262,36 @@ namespace Jalrinix.SparePartManagement.StoreForms
                 await uow.CompleteAsync().ConfigureAwait(false);
             }
             // Asset events are sent only when some line carries asset codes; each code is paired
-            // with the position of its line's room, or null when the room is not found.
+            // with the position of its line's room, or null when the room is not found. A
+            // check-in or check-out line of a count slip goes under its own direction's event.
             if (entity.Items.Any(x => !x.AssetCodes.IsNullOrWhiteSpace()))
             {
                 var roomIds = entity.Items.Select(x => x.RoomId).ToList();
                 var rooms = await _roomRepository.GetListAsync(x => roomIds.Contains(x.Id)).ConfigureAwait(false);
-                var eto = new ProductStoreEtoBase
+                int DirectionOf(StoreFormItem x) => !entity.FormType.IsCheckType() ? type : x.IsCheckIn() ? 1 : x.IsCheckOut() ? 2 : type;
+                foreach (var direction in new[] { 1, 2 })
                 {
-                    TenantId = entity.TenantId,
-                    Assets = entity.Items.SelectMany(x => x.GetAssetCodes().Select(a => new AssetStoreDescriptor
+                    var eto = new ProductStoreEtoBase
                     {
-                        Code = a,
-                        Position = rooms.FirstOrDefault(r => r.Id == x.RoomId)?.Position
-                    })).ToList(),
-                    UserId = entity.CreatorId,
-                    Time = entity.CreationTime
-                };
-                if (eto.Assets.Any())
-                {
-                    if (type == 1)
+                        TenantId = entity.TenantId,
+                        Assets = entity.Items.Where(x => DirectionOf(x) == direction).SelectMany(x => x.GetAssetCodes().Select(a => new AssetStoreDescriptor
+                        {
+                            Code = a,
+                            Position = rooms.FirstOrDefault(r => r.Id == x.RoomId)?.Position
+                        })).ToList(),
+                        UserId = entity.CreatorId,
+                        Time = entity.CreationTime
+                    };
+                    if (eto.Assets.Any())
                     {
-                        await _distributedEventBus.PublishAsync(new ProductInStoreEto(eto), onUnitOfWorkComplete: true).ConfigureAwait(false);
-                    }
-                    if (type == 2)
-                    {
-                        await _distributedEventBus.PublishAsync(new ProductOutStoreEto(eto), onUnitOfWorkComplete: true).ConfigureAwait(false);
+                        if (direction == 1)
+                        {
+                            await _distributedEventBus.PublishAsync(new ProductInStoreEto(eto), onUnitOfWorkComplete: true).ConfigureAwait(false);
+                        }
+                        if (direction == 2)
+                        {
+                            await _distributedEventBus.PublishAsync(new ProductOutStoreEto(eto), onUnitOfWorkComplete: true).ConfigureAwait(false);
+                        }
                     }
                 }
             }
@@ -373,11 +378,18 @@ namespace Jalrinix.SparePartManagement.StoreForms
                     {
                         foreach (var item in requestForm.Items)
                         {
-                            // Requisition items are reduced by matching product and room only,
-                            // unlike the SKU-first matching used when the slip was created, and
-                            // the request form type is not checked here.
-                            var sumFormItems = entity.Items.Where(x => x.ProductId == item.ProductId && x.RoomId == item.RoomId).Sum(x => x.Num);
+                            // Requisition items are reduced by the matching used when the slip was
+                            // created (SKU, else product and room, else product), and the request
+                            // form type is not checked here.
+                            var sumFormItems = entity.Items.Where(x => item.ProductSkuId.HasValue ? x.ProductSkuId == item.ProductSkuId
+                                : x.ProductId == item.ProductId && (!item.RoomId.HasValue || x.RoomId == item.RoomId)).Sum(x => x.Num);
                             item.AddCompletedNum(-sumFormItems);
+                            item.UpdateStatusByCompletedNum();
+                        }
+                        // A completed requisition that is no longer fully taken goes back to reviewed.
+                        if (requestForm.State == RequestFormState.Completed && requestForm.Items.Any(x => x.Status != RequestFormItemStatus.AllCompleted))
+                        {
+                            requestForm.SetState(RequestFormState.Reviewed);
                         }
                         await _requestFormRepository.UpdateAsync(requestForm).ConfigureAwait(false);
                     }

@@ -59,19 +59,7 @@ namespace Jalrinix.SparePartManagement.StoreChecks
                 workflowKey,
                 CurrentTenant.Id
                 );
-            // This repeats the constructor's checks with business error codes, and it catches
-            // negative periods that the constructor lets through.
-            if (storeCheckPlan.PlanType == StoreCheckPlanType.OnTime)
-            {
-                if (storeCheckPlan.PeriodDay <= 0 && storeCheckPlan.PeriodHour <= 0)
-                {
-                    throw new BusinessException("SparePartManagement:00004");
-                }
-                if (storeCheckPlan.Cron.IsNullOrEmpty())
-                {
-                    throw new BusinessException("SparePartManagement:00003");
-                }
-            }
+            CheckPeriodicPlan(storeCheckPlan.PlanType, storeCheckPlan.Cron, storeCheckPlan.PeriodDay, storeCheckPlan.PeriodHour);
 
             // A null roomIds binds no rooms.
             roomIds?.ForEach(x =>
@@ -80,6 +68,24 @@ namespace Jalrinix.SparePartManagement.StoreChecks
             });
 
             return await _storeCheckPlanRepository.InsertAsync(storeCheckPlan);
+        }
+        /// <summary>
+        /// This repeats the constructor's checks with business error codes, and it catches
+        /// negative periods that the constructor lets through.
+        /// </summary>
+        private static void CheckPeriodicPlan(StoreCheckPlanType planType, string cron, int periodDay, int periodHour)
+        {
+            if (planType == StoreCheckPlanType.OnTime)
+            {
+                if (periodDay <= 0 && periodHour <= 0)
+                {
+                    throw new BusinessException("SparePartManagement:00004");
+                }
+                if (cron.IsNullOrEmpty())
+                {
+                    throw new BusinessException("SparePartManagement:00003");
+                }
+            }
         }
         /// <summary>
         /// 创建下一次盘点任务
@@ -124,17 +130,7 @@ namespace Jalrinix.SparePartManagement.StoreChecks
                 throw new BusinessException("SparePartManagement:00008").WithData("PlanName", storeCheckPlan.Name);
             }
             // A periodic plan takes the same checks as on creation, before any field changes.
-            if (planType == StoreCheckPlanType.OnTime)
-            {
-                if (periodDay <= 0 && periodHour <= 0)
-                {
-                    throw new BusinessException("SparePartManagement:00004");
-                }
-                if (cron.IsNullOrEmpty())
-                {
-                    throw new BusinessException("SparePartManagement:00003");
-                }
-            }
+            CheckPeriodicPlan(planType, cron, periodDay, periodHour);
 
             storeCheckPlan.Name = name;
             storeCheckPlan.Cron = cron;

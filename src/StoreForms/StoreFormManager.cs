@@ -83,6 +83,15 @@ namespace Jalrinix.SparePartManagement.StoreForms
             formItem.BeforeNum = tuple.BeforeNum;
             formItem.AfterNum = tuple.Sku.Num;
         }
+        /// <summary>
+        /// Lines are matched to a requisition item by SKU when the item has one, otherwise by
+        /// product and room, otherwise by product alone.
+        /// </summary>
+        private static List<StoreFormItem> GetLinesOf(StoreForm form, RequestFormItem item)
+        {
+            return form.Items.Where(x => item.ProductSkuId.HasValue ? x.ProductSkuId == item.ProductSkuId
+                : x.ProductId == item.ProductId && (!item.RoomId.HasValue || x.RoomId == item.RoomId)).ToList();
+        }
         private async Task SyncRequestFormStateByStoreFormAsync(StoreForm form, bool isCompulsived = false)
         {
             // Only take, return and direct-take slips linked to a requisition update it; every
@@ -101,28 +110,7 @@ namespace Jalrinix.SparePartManagement.StoreForms
                     // types still get CheckCompleted, the update and the business link.
                     if (requestForm.FormType == RequestFormType.Take || requestForm.FormType == RequestFormType.ReturnAndCountIt || requestForm.FormType == RequestFormType.ReturnAndBad)
                     {
-                        // Lines are matched to a requisition item by SKU when the item has one,
-                        // otherwise by product and room, otherwise by product alone; the later
-                        // assignments override this default.
-                        var sumFormItems = form.Items.Where(x => x.ProductId == item.ProductId).ToList();
-                        if (item.ProductSkuId.HasValue)
-                        {
-                            sumFormItems = form.Items.Where(x => x.ProductSkuId == item.ProductSkuId).ToList();
-                        }
-                        if (!item.ProductSkuId.HasValue)
-                        {
-                            if (item.RoomId.HasValue)
-                            {
-                                sumFormItems = form.Items.Where(x => x.ProductId == item.ProductId && x.RoomId == item.RoomId).ToList();
-                            }
-                        }
-                        if (!item.ProductSkuId.HasValue)
-                        {
-                            if (!item.RoomId.HasValue)
-                            {
-                                sumFormItems = form.Items.Where(x => x.ProductId == item.ProductId).ToList();
-                            }
-                        }
+                        var sumFormItems = GetLinesOf(form, item);
                         // Completed quantity grows by the summed quantity of all matching slip
                         // lines, so several lines for one item count together.
                         item.AddCompletedNum(sumFormItems.Sum(x => x.Num));
@@ -379,10 +367,8 @@ namespace Jalrinix.SparePartManagement.StoreForms
                         foreach (var item in requestForm.Items)
                         {
                             // Requisition items are reduced by the matching used when the slip was
-                            // created (SKU, else product and room, else product), and the request
-                            // form type is not checked here.
-                            var sumFormItems = entity.Items.Where(x => item.ProductSkuId.HasValue ? x.ProductSkuId == item.ProductSkuId
-                                : x.ProductId == item.ProductId && (!item.RoomId.HasValue || x.RoomId == item.RoomId)).Sum(x => x.Num);
+                            // created, and the request form type is not checked here.
+                            var sumFormItems = GetLinesOf(entity, item).Sum(x => x.Num);
                             item.AddCompletedNum(-sumFormItems);
                             item.UpdateStatusByCompletedNum();
                         }

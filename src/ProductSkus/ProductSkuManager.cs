@@ -112,9 +112,8 @@ namespace Jalrinix.SparePartManagement.ProductSkus
         {
             // A null productionDate or null shelfId matches only rows where that column is null,
             // so stock with no date is a separate SKU from dated stock.
-            var prod = await _productSkuRepository.FirstOrDefaultAsync(x => x.ProductId == productId && x.RoomId == roomId
+            return await _productSkuRepository.FirstOrDefaultAsync(x => x.ProductId == productId && x.RoomId == roomId
             && x.ProductionDate == productionDate && x.ShelfId == shelfId).ConfigureAwait(false);
-            return prod;
         }
 
         /// <summary>

@@ -46,8 +46,7 @@ namespace Jalrinix.SparePartManagement.ProductStockLocking
 
                 // Saved at once, so an insert failure surfaces inside this try block and is
                 // logged.
-                var rs = await _productStockLockRepository.InsertAsync(productStockLock, true).ConfigureAwait(false);
-                return rs;
+                return await _productStockLockRepository.InsertAsync(productStockLock, true).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

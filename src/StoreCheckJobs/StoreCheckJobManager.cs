@@ -81,8 +81,7 @@ namespace Jalrinix.SparePartManagement.StoreCheckJobs
         public async Task<StoreCheckJob> UpdateAsync(Guid id, Guid planId, Guid roomId, DateTime dateBegin, DateTime dateEnd, string concurrencyStamp = null)
         {
             // If no job has this id the result is null, and the assignments below throw.
-            var taskq = AsyncExecuter.FirstOrDefaultAsync<StoreCheckJob>((await _storeCheckJobRepository.GetQueryableAsync()).Where(x => x.Id == id));
-            var job = await taskq;
+            var job = await AsyncExecuter.FirstOrDefaultAsync<StoreCheckJob>((await _storeCheckJobRepository.GetQueryableAsync()).Where(x => x.Id == id));
             job.PlanId = planId;
             job.RoomId = roomId;
             job.DateBegin = dateBegin;

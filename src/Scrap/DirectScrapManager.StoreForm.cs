@@ -13,7 +13,7 @@ namespace Jalrinix.SparePartManagement.Scrap
         /// Index order, taken out of the item's SKU. The auditor, else the scrap's creator, is the
         /// operator.
         /// </summary>
-        private async Task CreateScrapStoreFormA(Guid scrapId)
+        private async Task CreateScrapStoreFormCore(Guid scrapId)
         {
             var scrap = await _repository.GetAsync(x => x.Id == scrapId).ConfigureAwait(false);
             var items = (await _itemRepository.GetListAsync(x => x.DirectScrapId == scrapId).ConfigureAwait(false))

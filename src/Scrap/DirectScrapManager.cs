@@ -98,7 +98,7 @@ namespace Jalrinix.SparePartManagement.Scrap
             // together or not at all.
             using (var _scope = _unitOfWorkManager.Begin(true))
             {
-                await CreateScrapStoreFormA(ScrapId).ConfigureAwait(false);
+                await CreateScrapStoreFormCore(ScrapId).ConfigureAwait(false);
                 // Without completing, the scope would be rolled back when disposed.
                 await _scope.CompleteAsync().ConfigureAwait(false);
             }
@@ -136,7 +136,7 @@ namespace Jalrinix.SparePartManagement.Scrap
                 if (entity.FlowStatus == FlowStatus.Pass)
                 {
                     Logger.LogInformation("报废审核成功");
-                    await CreateScrapStoreFormA(entity.Id).ConfigureAwait(false);
+                    await CreateScrapStoreFormCore(entity.Id).ConfigureAwait(false);
                 }
             }
         }

@@ -110,10 +110,10 @@ namespace Jalrinix.SparePartManagement.StoreForms
                     // types still get CheckCompleted, the update and the business link.
                     if (requestForm.FormType == RequestFormType.Take || requestForm.FormType == RequestFormType.ReturnAndCountIt || requestForm.FormType == RequestFormType.ReturnAndBad)
                     {
-                        var sumFormItems = GetLinesOf(form, item);
+                        var matchingLines = GetLinesOf(form, item);
                         // Completed quantity grows by the summed quantity of all matching slip
                         // lines, so several lines for one item count together.
-                        item.AddCompletedNum(sumFormItems.Sum(x => x.Num));
+                        item.AddCompletedNum(matchingLines.Sum(x => x.Num));
                         item.UpdateStatusByCompletedNum();
                     }
                 }
@@ -304,11 +304,11 @@ namespace Jalrinix.SparePartManagement.StoreForms
         /// </summary>
         public async Task<string> NextBatchAsync()
         {
-            var now = Clock.Now.Begin();
+            var today = Clock.Now.Begin();
             var queryable = await _storeFormRepository.GetQueryableAsync().ConfigureAwait(false);
-            queryable = queryable.Where(x => x.CreationTime >= now);
+            queryable = queryable.Where(x => x.CreationTime >= today);
             var cnt = await AsyncExecuter.CountAsync(queryable).ConfigureAwait(false);
-            var prefix = now.ToString("yyyyMMdd");
+            var prefix = today.ToString("yyyyMMdd");
             // Padding only widens to four digits; from the ten-thousandth slip of a day the
             // sequence simply gets longer.
             var nummber = (cnt + 1).ToString().PadLeft(4, '0');

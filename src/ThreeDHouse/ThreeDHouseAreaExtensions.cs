@@ -7,31 +7,31 @@ namespace Jalrinix.SparePartManagement.ThreeDHouse
     public static class ThreeDHouseAreaExtensions
     {
         /// <summary>
-        /// Call this after area.No already holds the new number, because oldAreaNo reads the
+        /// Call this after area.No already holds the new number, because newAreaNo reads the
         /// current value. For example, with oldNo "A01" and No "B02", store "A01-1" becomes
         /// "B02-1".
         /// </summary>
         public static ThreeDHouseArea ReplaceNo(this ThreeDHouseArea area, string oldNo)
         {
-            var oldAreaNo = area.No;
+            var newAreaNo = area.No;
 
             foreach (var store in area.Stores)
             {
-                store.No = ReplaceNo(oldNo, oldAreaNo, store.No);
-                store.AreaNo = oldAreaNo;
+                store.No = ReplaceNo(oldNo, newAreaNo, store.No);
+                store.AreaNo = newAreaNo;
 
                 foreach (var group in store.Groups)
                 {
-                    group.No = ReplaceNo(oldNo, oldAreaNo, group.No);
-                    group.AreaNo = oldAreaNo;
+                    group.No = ReplaceNo(oldNo, newAreaNo, group.No);
+                    group.AreaNo = newAreaNo;
                     // Read after store.No has been rewritten above, so groups and bins pick up the
                     // new store number.
                     group.StoreNo = store.No;
 
                     foreach (var bin in group.Bins)
                     {
-                        bin.No = ReplaceNo(oldNo, oldAreaNo, bin.No);
-                        bin.AreaNo = oldAreaNo;
+                        bin.No = ReplaceNo(oldNo, newAreaNo, bin.No);
+                        bin.AreaNo = newAreaNo;
                         bin.StoreNo = store.No;
                         // group.No is already rewritten at this point, so each bin gets the new
                         // group number.

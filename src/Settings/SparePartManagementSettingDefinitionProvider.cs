@@ -23,7 +23,7 @@ namespace Jalrinix.SparePartManagement.Settings
                 //盘点单
                 new SettingDefinition("SparePartManagement.CheckForms.AutoGenerateForms", "False", isEncrypted: false, isVisibleToClients: false),
                 new SettingDefinition("SparePartManagement.CheckForms.AutoSplitCheckForms", "False", isEncrypted: false, isVisibleToClients: false),
-                new SettingDefinition("SparePartManagement.CheckForms.AutoSplitCheckFormsBaseCount", "100", isEncrypted: false, isVisibleToClients: false)
+                new SettingDefinition("SparePartManagement.CheckForms.AutoSplitCheckFormsBaseCount", SparePartManagementSettings.CheckForms.DefaultAutoSplitCheckFormsBaseCount, isEncrypted: false, isVisibleToClients: false)
             );
 
         }

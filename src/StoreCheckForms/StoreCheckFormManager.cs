@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Jalrinix.AbpFlowable.Flowables;
 using Jalrinix.SparePartManagement.Products;
+using Jalrinix.SparePartManagement.Settings;
 using Jalrinix.SparePartManagement.StoreCheckJobs;
 using JetBrains.Annotations;
 using Volo.Abp;
@@ -212,7 +213,7 @@ namespace Jalrinix.SparePartManagement.StoreCheckForms
                     await _settingManager.GetOrNullForCurrentTenantAsync(
                             "SparePartManagement.CheckForms.AutoSplitCheckFormsBaseCount")
                         .ConfigureAwait(false);
-                var baseCount = Convert.ToInt32(splitCheckFormsCount ?? "100");
+                var baseCount = Convert.ToInt32(splitCheckFormsCount ?? SparePartManagementSettings.CheckForms.DefaultAutoSplitCheckFormsBaseCount);
                 // Number of forms needed: for example, 250 products with a base count of 100 gives
                 // ceil(2.5) = 3 forms. A base count of 0 throws on division.
                 var count = Math.Ceiling((decimal)totalCount / baseCount);

@@ -44,7 +44,7 @@ namespace Jalrinix.SparePartManagement.ThreeDHouse
         public async Task<string> GetNextNoAsync()
         {
             long lastNo = CodeNumbers.GetLast((await _areaRepository.GetQueryableAsync().ConfigureAwait(false)).Select(x => x.No), "");
-            return ((lastNo + 1).ToString() ?? "").PadLeft(3, '0');
+            return ((lastNo + 1).ToString() ?? "").PadLeft(ThreeDHouseArea.NoLength, '0');
         }
 
         /// <summary>
